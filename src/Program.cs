@@ -6,6 +6,14 @@ using System.Drawing;
 using System.Windows.Forms;
 namespace TDFileProtected
 {
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            TDProtectedWindow.Run();
+        }
+    }
     public class TDProtectedSettingArgs
     {
         public bool UseTempActived;

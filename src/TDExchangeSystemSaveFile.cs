@@ -39,7 +39,7 @@ namespace TDFileProtected {
 
 			ulong fileSize = fileHandle.Size;
 			bool isChar = false;
-			uint nameSize = (uint)IOFileProtectedMemory.GetStringLength(FileItem.Name, out isChar);
+			uint nameSize = (uint)IOFileProtectedMemory.GetStringLength(FileItem.Name, ref isChar);
 			if (nameSize > UInt16.MaxValue)
 				return false;
 			
@@ -158,7 +158,7 @@ namespace TDFileProtected {
 		private bool SaveFileHandle() {
 			string errorText = null;
 			UInt32 readSize = 0;
-			if (!MyHandle.Read(MyMemory.Memory, 0, MyMemory.MemorySize, out readSize)) {
+			if (!MyHandle.Read(MyMemory.Memory, 0, MyMemory.MemorySize, ref readSize)) {
 				MySystem.Error = true;
 				errorText = MyLanguage[9];
 				Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, false, IOSystemAction.Create, IOSystemErrorType.Error, IOFile.GetFileName(MyFileItem.Path), MyFileItem.Path, MyProtected.FileHandle.FilePath, errorText, new TDExchangeSystemError()));

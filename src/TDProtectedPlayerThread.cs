@@ -3562,7 +3562,7 @@ namespace TDFileProtected
                         ThreadObject = true;
                     }
                     break;
-                case TDFileType.PictureAnimation:
+                case TDFileType.Animate:
 
                     if (!PlayPictureAnimation(Start))
                     {
@@ -3583,7 +3583,7 @@ namespace TDFileProtected
                         ThreadObject = true;
                     }
                     break;
-                case TDFileType.Animate:
+                case TDFileType.AnimateGroup:
 
                     if (!PlayAnimate(Start))
                     {

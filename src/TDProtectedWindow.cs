@@ -1215,7 +1215,7 @@ public class TDProtectedWindow : ITDExchange
 		string MyPassword = MySaveArgs.UsePassword ? MySaveArgs.Password : null;
 		if (MyPassword == null) MyPassword = string.Empty;
 		// Without splitting, each part may hold up to int.MaxValue (2147483647) bytes.
-		long MyFileSize = MySaveArgs.UseSplitSize & MySaveArgs.SplitSelect ? MySaveArgs.SplitSize : 2147483647;
+		long MyFileSize = MySaveArgs.UseSplitSize & MySaveArgs.SplitSelect ? MySaveArgs.SplitSizeLong : 2147483647;
 
 		// Create Item and Calc Size
 		List<TDExchangeItem> ItemList = new List<TDExchangeItem>();
@@ -1477,6 +1477,17 @@ public class TDProtectedWindow : ITDExchange
 		// File
 		MyFile.SaveSetting();
 		MyFile.Release();
+		// Temp
+		if (MySettingArgs.UseTempActived && MySettingArgs.UseTempDelete && MySettingArgs.TempPath != null && System.IO.Directory.Exists(MySettingArgs.TempPath))
+		{
+			try
+			{
+				System.IO.Directory.Delete(MySettingArgs.TempPath, true);
+			}
+			catch (Exception)
+			{
+			}
+		}
 	}
 
 	private void MainControl_OpenEvent()
