@@ -84,7 +84,7 @@ namespace TDFileProtected
              MyFormat.lindex                                          = MyCopyItem.FormatIndex;
              try
              {
-                 MyDataObject.GetData(ref MyFormat, out Medium);
+                 IODragDrop.GetData(MyDataObject, ref MyFormat, out Medium);
              }
              catch(Exception) { return false; }
 

@@ -2158,7 +2158,7 @@ namespace TDFileProtected
                     if (Down)
                     {
                         bool Mute = (bool)Value;
-                        MyPlayerThread.Send(new TDProtectedPlayerMessage(Mute));
+                        MyPlayerThread.Send(new TDProtectedPlayerMessage(Mute ? 0.0 : MyImageGroup.PlayerVolume));
                     }
                     break;
                 case TDImageGroupHoverType.PlayerVolumeValue: // double

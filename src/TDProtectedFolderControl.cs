@@ -594,7 +594,7 @@ namespace TDFileProtected {
                         formatetc.dwAspect = DVASPECT.DVASPECT_CONTENT;
                         formatetc.lindex = -1;
                         formatetc.tymed = TYMED.TYMED_HGLOBAL;
-                        data.GetData(ref formatetc, out stgmedium);
+                        IODragDrop.GetData(data, ref formatetc, out stgmedium);
                         IOFileProtectedItem[] protectedItems = IOFileProtected.GetProtectedItems(stgmedium.unionmember);
                         foreach (IOFileProtectedItem item in protectedItems) {
                             // An item with a nonzero Type and Index -1 makes the drop require a

@@ -409,7 +409,7 @@ public class TDProtectedWindow : ITDExchange
 		FormatETC.tymed = TYMED.TYMED_HGLOBAL;
 		try
 		{
-			CoreDataObj.GetData(ref FormatETC, out STGMedium);
+			IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 		}
 		catch (Exception ex)
 		{
@@ -501,7 +501,7 @@ public class TDProtectedWindow : ITDExchange
 		FormatETC.tymed = TYMED.TYMED_HGLOBAL;
 		try
 		{
-			CoreDataObj.GetData(ref FormatETC, out STGMedium);
+			IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 		}
 		catch (Exception ex)
 		{
@@ -578,7 +578,7 @@ public class TDProtectedWindow : ITDExchange
 				FormatETC.lindex = i;
 				try
 				{
-					CoreDataObj.GetData(ref FormatETC, out STGMedium);
+					IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 				}
 				catch (Exception ex2)
 				{
@@ -630,7 +630,7 @@ public class TDProtectedWindow : ITDExchange
 		}
 		else if (Clipboard.ContainsData("FileDrop"))
 		{
-			string[] Pathes = (string[])Clipboard.GetData("FileDrop");
+			string[] Pathes = IOClipboard.GetFileDrop();
 			// An empty FileDrop list is ignored.
 			if (Pathes == null || Pathes.Length == 0) return;
 			ExchangeInsert(DirectoryPath, Pathes);
@@ -706,7 +706,7 @@ public class TDProtectedWindow : ITDExchange
 		FormatETC.tymed = TYMED.TYMED_HGLOBAL;
 		try
 		{
-			CoreDataObj.GetData(ref FormatETC, out STGMedium);
+			IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 		}
 		catch (Exception ex)
 		{
@@ -802,7 +802,7 @@ public class TDProtectedWindow : ITDExchange
 		FormatETC.tymed = TYMED.TYMED_HGLOBAL;
 		try
 		{
-			CoreDataObj.GetData(ref FormatETC, out STGMedium);
+			IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 		}
 		catch (Exception ex)
 		{
@@ -876,7 +876,7 @@ public class TDProtectedWindow : ITDExchange
 				FormatETC.lindex = i;
 				try
 				{
-					CoreDataObj.GetData(ref FormatETC, out STGMedium);
+					IODragDrop.GetData(CoreDataObj, ref FormatETC, out STGMedium);
 				}
 				catch (Exception ex2)
 				{
@@ -1023,8 +1023,8 @@ public class TDProtectedWindow : ITDExchange
 	private string GetDefaultTempPath()
 	{
 		string Path = System.IO.Path.GetTempPath();
-		if (!Path.EndsWith("\\")) Path += "\\";
-		return Path + "FileProtected\\";
+		if (!Path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) Path += System.IO.Path.DirectorySeparatorChar;
+		return Path + "FileProtected" + System.IO.Path.DirectorySeparatorChar;
 	}
 
 	/// <summary>
@@ -1509,7 +1509,7 @@ public class TDProtectedWindow : ITDExchange
 				// window's close is held back (CancelClose) until FileExchangeResult closes it.
 				if (MySettingArgs.TempPath == null) return;
 				if (!System.IO.Directory.Exists(MySettingArgs.TempPath)) return;
-				string MyPath = MySettingArgs.TempPath.TrimEnd('\\');
+				string MyPath = MySettingArgs.TempPath.TrimEnd(System.IO.Path.DirectorySeparatorChar);
 				if (TDMessageLineWindow.ShowQuestion(MyLanguage[32], MyPath) == DialogResult.No) return;
 				List<TDExchangeItem> ItemList = new List<TDExchangeItem>();
 				ItemList.Add(new TDExchangeItem(false, false, IOSystemAction.Shredder, IODirectory.GetName(MyPath), MyPath, null));
@@ -1753,7 +1753,7 @@ public class TDProtectedWindow : ITDExchange
 			MyPath = FilePaths[0];
 		}
 		// FileItem.Name is appended directly, so the folder path needs a trailing separator.
-		if (!MyPath.EndsWith("\\")) MyPath += "\\";
+		if (!MyPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) MyPath += System.IO.Path.DirectorySeparatorChar;
 		string MyFilePath = MyPath + FileItem.Name;
 		if (!SaveFile(MyFilePath, FileItem))
 		{

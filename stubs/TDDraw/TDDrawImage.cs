@@ -53,6 +53,8 @@ namespace TDDraw
                 G.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 G.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 G.DrawImage(From, new Rectangle(0, 0, Width, Height), 0, 0, Source.Width, Source.Height, GraphicsUnit.Pixel);
+                G.Flush();
+                WriteBack(Target);
             }
         }
 
@@ -70,8 +72,20 @@ namespace TDDraw
             using (Graphics G = Graphics.FromImage(Target))
             {
                 G.DrawImage(Source, new Rectangle(0, 0, Source.Width, Source.Height));
+                G.Flush();
+                WriteBack(Target);
             }
             return Image;
+        }
+
+        /// <summary>
+        /// libgdiplus (Mono) draws into its own premultiplied copy of a wrapped ARGB buffer and
+        /// writes it back to the buffer only when the bits are locked: call after drawing into
+        /// a CreateBitmap() wrapper.
+        /// </summary>
+        internal static void WriteBack(Bitmap Target)
+        {
+            Target.UnlockBits(Target.LockBits(new Rectangle(0, 0, Target.Width, Target.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
         }
 
         private static TDDrawImage Decode(Stream Source, ref int Width, ref int Height)

@@ -84,6 +84,8 @@ namespace TDDrawUser
         protected override void OnLayout(LayoutEventArgs e)
         {
             base.OnLayout(e);
+            // A panel not sized yet leaves its children at their own sizes (callers read them).
+            if (Width == 0 || Height == 0) return;
             Rectangle Area = new Rectangle(Padding.Left, Padding.Top, Math.Max(0, Width - Padding.Horizontal), Math.Max(0, Height - Padding.Vertical));
             foreach (LayoutItem Item in MyLayoutList)
             {

@@ -39,6 +39,14 @@ namespace TDDrawUser
             }
         }
 
+        /// <summary>Escape closes a modal window (a cancel).</summary>
+        protected override bool ProcessDialogKey(Keys KeyData)
+        {
+            if (KeyData != Keys.Escape || !Modal) return base.ProcessDialogKey(KeyData);
+            Close();
+            return true;
+        }
+
         internal Size WindowSize(Size ClientSize)
         {
             return SizeFromClientSize(ClientSize);
