@@ -297,7 +297,9 @@ namespace TDFileProtected {
 				return MakeProtectedError(MyLanguage[24]);
 
 			// When contents are loaded into memory, the following Working calls fill MyFileMemory.
-			// The offset then advances in CreateFileMemory rather than skipping fileSize here.
+			// The offset then advances in CreateFileMemory rather than skipping fileSize here. An
+			// empty file gets an empty block, so a later save finds its content in memory too.
+			if (MyLoadMemory && fileSize == 0) newFile.Memory = new IOFileMemory(0UL);
 			if (MyLoadMemory && fileSize > 0) {
 				MyFileMemory = new IOFileMemory((ulong)fileSize);
 				MyMemoryIndex = 0u;

@@ -2080,6 +2080,8 @@ public class TDProtectedWindow : ITDExchange
 				MyFile.Exchange(false);
 				break;
 			case TDExchangeSystemAction.Save:
+				// A cancelled save is incomplete: marked as failed, Close deletes its files.
+				if (Cancel) MyExchangeSave.Error = true;
 				if (MyExchangeSave.Error)
 				{
 					TDMessageLineWindow.ShowError(MyLanguage[25], null);
