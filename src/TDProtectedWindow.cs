@@ -1712,7 +1712,7 @@ public class TDProtectedWindow : ITDExchange
 			MyWindow.Device.Cursor = Cursors.WaitCursor;
 			try
 			{
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(FileItem.Path));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + FileItem.Path + "\""));
 			}
 			catch (Exception)
 			{
@@ -1762,7 +1762,7 @@ public class TDProtectedWindow : ITDExchange
 		}
 		try
 		{
-			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MyFilePath));
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + MyFilePath + "\""));
 		}
 		catch (Exception)
 		{

@@ -99,11 +99,15 @@ namespace IOSystem
     {
         private readonly IntPtr MyMemory;
 
+        /// <summary>The owner (a row): held so that the memory is not finalized while the data lives.</summary>
+        private readonly object MyTag;
+
         public long Size { get; private set; }
 
         public IODragMemoryStream(IntPtr Memory, long Size, object Tag)
         {
             MyMemory = Memory;
+            MyTag = Tag;
             this.Size = Size;
         }
 
@@ -160,12 +164,8 @@ namespace IOSystem
                 {
                     Stream.Position = (long)Position;
                     int Done = 0;
-                    int Count = 1;
-                    while (Done < Buffer.Length && Count > 0)
-                    {
-                        Count = Stream.Read(Buffer, Done, Buffer.Length - Done);
-                        Done += Count;
-                    }
+                    int Count;
+                    while (Done < Buffer.Length && (Count = Stream.Read(Buffer, Done, Buffer.Length - Done)) > 0) Done += Count;
                     if (Done != Buffer.Length) return false;
                 }
             }
@@ -263,8 +263,7 @@ namespace IOSystem
         /// </summary>
         public static void GetData(System.Runtime.InteropServices.ComTypes.IDataObject DataObject, ref FORMATETC Format, out STGMEDIUM Medium)
         {
-            string Name = DataFormats.GetFormat(Format.cfFormat).Name;
-            Console.WriteLine("TRACE getdata " + DateTime.Now.ToString("ss.fff") + " " + Name + " " + Environment.StackTrace);
+            string Name = DataFormats.GetFormat((ushort)Format.cfFormat).Name;
             long Value;
             if (!long.TryParse(((System.Windows.Forms.IDataObject)DataObject).GetData(Name) as string, out Value)) throw new ExternalException("No " + Name + " data.");
             IntPtr Handle = new IntPtr(Value);
