@@ -109,17 +109,11 @@ namespace IOSystem
     public class IOFind
     {
         private IEnumerator<FileSystemInfo> MyEnumerator;
+        private string MyPath;
 
         public IOFind(bool Recursive, string Path)
         {
-            try
-            {
-                MyEnumerator = new DirectoryInfo(Path).EnumerateFileSystemInfos().GetEnumerator();
-            }
-            catch (Exception)
-            {
-                MyEnumerator = null;
-            }
+            MyPath = Path;
         }
 
         public bool IsDirectory { get; private set; }
@@ -132,7 +126,8 @@ namespace IOSystem
         {
             try
             {
-                while (MyEnumerator != null && MyEnumerator.MoveNext())
+                MyEnumerator = MyEnumerator ?? new DirectoryInfo(MyPath).EnumerateFileSystemInfos().GetEnumerator();
+                while (MyEnumerator.MoveNext())
                 {
                     FileSystemInfo Item = MyEnumerator.Current;
                     IsDirectory = (Item.Attributes & FileAttributes.Directory) != 0;
