@@ -38,7 +38,7 @@ namespace TDMedia
             HasICON = false;
             FileType = TDFileType.Unknown;
             if (Data == null) return false;
-            switch (TDFrames.Sniff(Data, Data.Length))
+            switch (TDFrames.Sniff(Data))
             {
                 case TDPictureKind.Gif:
                     HasGIF = true;

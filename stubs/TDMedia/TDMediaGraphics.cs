@@ -2,6 +2,7 @@
 // available), written from their callers in src/; also the common part of the frame players and
 // the picture decoder they share (System.Drawing, with GIF and icon structures parsed by hand).
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -58,15 +59,14 @@ namespace TDMedia
         private TDDrawImage MyBackup;
         private int MyCanvasIndex = -1;
 
-        public static TDPictureKind Sniff(byte[] Data, int Length)
+        public static TDPictureKind Sniff(byte[] Data)
         {
-            if (Length >= 6 && Data[0] == 'G' && Data[1] == 'I' && Data[2] == 'F' && Data[3] == '8') return TDPictureKind.Gif;
-            if (Length >= 6 && Data[0] == 0 && Data[1] == 0 && (Data[2] == 1 || Data[2] == 2) && Data[3] == 0 && (Data[4] | Data[5]) != 0) return Data[2] == 1 ? TDPictureKind.Icon : TDPictureKind.Cursor;
-            if (Length >= 12 && Text(Data, 0, "RIFF") && Text(Data, 8, "ACON")) return TDPictureKind.Ani;
-            if (Length >= 2 && Data[0] == 'M' && Data[1] == 'Z') return TDPictureKind.Program;
-            if ((Length >= 2 && Data[0] == 'B' && Data[1] == 'M') || (Length >= 4 && Data[0] == 0x89 && Text(Data, 1, "PNG")) ||
-                (Length >= 3 && Data[0] == 0xFF && Data[1] == 0xD8 && Data[2] == 0xFF) ||
-                (Length >= 4 && (Text(Data, 0, "II*\0") || Text(Data, 0, "MM\0*")))) return TDPictureKind.Picture;
+            if (Text(Data, 0, "GIF8")) return TDPictureKind.Gif;
+            if (Data.Length >= 6 && (Data[4] | Data[5]) != 0 && Text(Data, 0, "\0\0\u0001\0")) return TDPictureKind.Icon;
+            if (Data.Length >= 6 && (Data[4] | Data[5]) != 0 && Text(Data, 0, "\0\0\u0002\0")) return TDPictureKind.Cursor;
+            if (Text(Data, 0, "RIFF") && Text(Data, 8, "ACON")) return TDPictureKind.Ani;
+            if (Text(Data, 0, "MZ")) return TDPictureKind.Program;
+            if (Text(Data, 0, "BM") || Text(Data, 0, "\u0089PNG") || Text(Data, 0, "\u00FF\u00D8\u00FF") || Text(Data, 0, "II*\0") || Text(Data, 0, "MM\0*")) return TDPictureKind.Picture;
             return TDPictureKind.None;
         }
 
@@ -112,7 +112,7 @@ namespace TDMedia
 
         private static bool IsPicture(byte[] Header)
         {
-            TDPictureKind Kind = (Header == null) ? TDPictureKind.None : Sniff(Header, Header.Length);
+            TDPictureKind Kind = (Header == null) ? TDPictureKind.None : Sniff(Header);
             return Kind != TDPictureKind.None && Kind != TDPictureKind.Program;
         }
 
@@ -137,7 +137,7 @@ namespace TDMedia
             TDFrames Frames = new TDFrames();
             try
             {
-                Frames.Kind = Sniff(Data, Data.Length);
+                Frames.Kind = Sniff(Data);
                 switch (Frames.Kind)
                 {
                     case TDPictureKind.Gif:
@@ -145,7 +145,7 @@ namespace TDMedia
                         break;
                     case TDPictureKind.Icon:
                     case TDPictureKind.Cursor:
-                        Frames.MyImages = DecodeIcon(Data, 0, Data.Length, MaxCount, false);
+                        Frames.MyImages = DecodeIcon(Data, 0, Data.Length, MaxCount);
                         break;
                     case TDPictureKind.Ani:
                         Frames.OpenAni(Data, MaxCount);
@@ -183,39 +183,31 @@ namespace TDMedia
 
         /// <summary>
         /// Each entry of an ICONDIR on its own: PNG entries directly, the others as a one-entry
-        /// icon file of type 1 (libgdiplus refuses cursors). With Best only the largest entry.
+        /// icon file of type 1 (libgdiplus refuses cursors). Entries that fail are left out.
         /// </summary>
-        private static TDDrawImage[] DecodeIcon(byte[] Data, int Offset, int Length, int MaxCount, bool Best)
+        private static TDDrawImage[] DecodeIcon(byte[] Data, int Offset, int Length, int MaxCount)
         {
             int Count = BitConverter.ToUInt16(Data, Offset + 4);
-            System.Collections.Generic.List<TDDrawImage> Images = new System.Collections.Generic.List<TDDrawImage>();
-            int BestIndex = 0;
+            List<TDDrawImage> Images = new List<TDDrawImage>();
             for (int i = 0; i < Count && (MaxCount <= 0 || Images.Count < MaxCount); i++)
             {
                 int Entry = Offset + 6 + 16 * i;
-                if (Best && i > 0 && (Data[Entry] == 0 ? 256 : Data[Entry]) <= (Data[Offset + 6 + 16 * BestIndex] == 0 ? 256 : Data[Offset + 6 + 16 * BestIndex])) continue;
-                int Size = BitConverter.ToInt32(Data, Entry + 8), Start = BitConverter.ToInt32(Data, Entry + 12);
-                if (Size <= 0 || Start < 0 || Offset + Start + Size > Offset + Length) continue;
+                int Size = BitConverter.ToInt32(Data, Entry + 8), Start = Offset + BitConverter.ToInt32(Data, Entry + 12);
+                if (Size <= 0 || Start < Offset || Start + Size > Offset + Length) continue;
                 try
                 {
-                    TDDrawImage Image;
-                    if (Data[Offset + Start] == 0x89)
+                    if (Data[Start] == 0x89)
                     {
-                        Image = Decode(Data, Offset + Start, Size);
+                        Images.Add(Decode(Data, Start, Size));
+                        continue;
                     }
-                    else
-                    {
-                        byte[] One = new byte[22 + Size];
-                        One[2] = 1;
-                        One[4] = 1;
-                        Array.Copy(Data, Entry, One, 6, 16);
-                        BitConverter.GetBytes(22).CopyTo(One, 18);
-                        Array.Copy(Data, Offset + Start, One, 22, Size);
-                        Image = Decode(One, 0, One.Length);
-                    }
-                    if (Best) Images.Clear();
-                    Images.Add(Image);
-                    BestIndex = i;
+                    byte[] One = new byte[22 + Size];
+                    One[2] = 1;
+                    One[4] = 1;
+                    Array.Copy(Data, Entry, One, 6, 16);
+                    BitConverter.GetBytes(22).CopyTo(One, 18);
+                    Array.Copy(Data, Start, One, 22, Size);
+                    Images.Add(Decode(One, 0, One.Length));
                 }
                 catch (Exception)
                 {
@@ -229,7 +221,7 @@ namespace TDMedia
         {
             int Steps = 0, Rate = 10;
             int[] Rates = null, Sequence = null;
-            System.Collections.Generic.List<TDDrawImage> Icons = new System.Collections.Generic.List<TDDrawImage>();
+            List<TDDrawImage> Icons = new List<TDDrawImage>();
             int Position = 12;
             while (Position + 8 <= Data.Length)
             {
@@ -253,15 +245,15 @@ namespace TDMedia
                 }
                 else if (Text(Data, Position, "icon"))
                 {
-                    TDDrawImage[] Icon = DecodeIcon(Data, Start, Size, 0, true);
+                    TDDrawImage[] Icon = DecodeIcon(Data, Start, Size, 1);
                     Icons.Add(Icon.Length > 0 ? Icon[0] : null);
                 }
                 Position = Start + Size + (Size & 1);
             }
             if (Steps < 1 || Sequence == null) Steps = Icons.Count;
             if (MaxCount > 0) Steps = Math.Min(Steps, MaxCount);
-            System.Collections.Generic.List<TDDrawImage> Images = new System.Collections.Generic.List<TDDrawImage>();
-            System.Collections.Generic.List<int> Delays = new System.Collections.Generic.List<int>();
+            List<TDDrawImage> Images = new List<TDDrawImage>();
+            List<int> Delays = new List<int>();
             for (int i = 0; i < Steps; i++)
             {
                 int Index = (Sequence != null && i < Sequence.Length) ? Sequence[i] : i;
@@ -269,6 +261,7 @@ namespace TDMedia
                 Images.Add(Icons[Index]);
                 Delays.Add(Math.Max(1, (Rates != null && i < Rates.Length) ? Rates[i] : Rate) * 1000 / 60);
             }
+            foreach (TDDrawImage Icon in Icons) if (Icon != null && !Images.Contains(Icon)) Icon.Release();
             MyImages = Images.ToArray();
             MyDelays = Delays.ToArray();
         }
@@ -285,9 +278,9 @@ namespace TDMedia
             catch (Exception)
             {
             }
-            System.Collections.Generic.List<Rectangle> Rects = new System.Collections.Generic.List<Rectangle>();
-            System.Collections.Generic.List<int> Delays = new System.Collections.Generic.List<int>();
-            System.Collections.Generic.List<int> Dispose = new System.Collections.Generic.List<int>();
+            List<Rectangle> Rects = new List<Rectangle>();
+            List<int> Delays = new List<int>();
+            List<int> Dispose = new List<int>();
             int Position = 13, Delay = 0, Disposal = 0;
             if ((Data[10] & 0x80) != 0) Position += 3 << ((Data[10] & 7) + 1);
             while (Position + 1 < Data.Length && Rects.Count < Frames)

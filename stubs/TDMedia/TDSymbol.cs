@@ -46,7 +46,7 @@ namespace TDMedia
         {
             Release();
             if (Header == null) return false;
-            TDPictureKind Kind = TDFrames.Sniff(Header, Header.Length);
+            TDPictureKind Kind = TDFrames.Sniff(Header);
             if (Kind == TDPictureKind.Program)
             {
                 FileType = TDFileType.Resource;
