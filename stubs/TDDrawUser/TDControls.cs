@@ -69,7 +69,6 @@ namespace TDDrawUser
         {
             base.OnMouseMove(e);
             bool Hover = HitItem(e.Location);
-            Cursor = Hover && this is TDGroupControl ? Cursors.Hand : Cursors.Default;
             if (Hover == MyHover) return;
             MyHover = Hover;
             Invalidate();
@@ -203,6 +202,12 @@ namespace TDDrawUser
         internal override bool HitItem(Point Location)
         {
             return Location.Y < MyCaptionHeight;
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            Cursor = MyHover ? Cursors.Hand : Cursors.Default;
         }
 
         internal override void OnClickItem()
@@ -349,7 +354,7 @@ namespace TDDrawUser
     {
         private readonly TDControlStyle MyStyle;
 
-        public TDLineControl(bool Visible, bool Vertical, int Thickness, TDControlStyle Style, string TipText)
+        public TDLineControl(bool Visible, bool Flag, int Thickness, TDControlStyle Style, string TipText)
         {
             SetStyle(ControlStyles.Selectable, false);
             MyStyle = Style;

@@ -384,12 +384,15 @@ namespace TDDrawUser
             if (e.KeyCode == Keys.Enter)
             {
                 e.SuppressKeyPress = true;
-                if (!EditError(MyEditBox.Text)) EndEdit(true);
+                if (EditError(MyEditBox.Text)) return;
+                EndEdit(true);
+                Focus();
             }
             else if (e.KeyCode == Keys.Escape)
             {
                 e.SuppressKeyPress = true;
                 EndEdit(false);
+                Focus();
             }
         }
 
@@ -410,7 +413,6 @@ namespace TDDrawUser
             MyEditRow = null;
             string Value = MyEditBox.Text;
             MyEditBox.Visible = false;
-            Focus();
             if (Commit && EditEndEvent != null) EditEndEvent(Value, MyViewList.IndexOf(Row), Row, MyEditCell, Row.DataList[MyEditCell]);
             Invalidate();
         }
@@ -707,6 +709,10 @@ namespace TDDrawUser
         protected override void OnDragOver(DragEventArgs e)
         {
             base.OnDragOver(e);
+            // Near the top or bottom edge the rows scroll, so every row can be reached.
+            int Y = PointToClient(new Point(e.X, e.Y)).Y;
+            if (Y < MyArea.Top + RowHeight / 2) ScrollTo(MyScrollY - RowHeight / 2);
+            else if (Y > MyArea.Bottom - RowHeight / 2) ScrollTo(MyScrollY + RowHeight / 2);
             RaiseDrag(DragOverEvent, e);
         }
 

@@ -2,9 +2,8 @@
 // from its callers in src/: the file view. Groups of rows under a caption that expands and
 // collapses, each shown as columns, a list or thumbnails, with a toolbar of buttons and sliders;
 // selection (click, Ctrl, Shift, rubber band), in-place rename, drag of rows and drops; an inline
-// preview on a row and a large player with a button bar; a side panel docked at the right.
-// Everything is drawn with System.Drawing on the UI thread; the pixel buffers (TDDrawImage) are
-// wrapped per draw call.
+// preview on a row, a large player with a button bar, and a side panel docked at the right.
+// Drawn with System.Drawing on the UI thread; pixel buffers are wrapped per draw call.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,9 +36,9 @@ namespace TDDrawUser
 
         /// <summary>Selected rows dragged: Begin, Run (the handler runs the drag), End.</summary>
         public event MoveHandler MoveEvent;
-        /// <summary>A sortable header was clicked; the handler sorts RowList ascending and sets UserSort.</summary>
+        /// <summary>A sortable header clicked; the handler sorts RowList ascending and sets UserSort.</summary>
         public event SortHandler SortEvent;
-        /// <summary>In-place rename: Begin (Value is a TDValueArgs to fill), Run (Value is the text; set Error to refuse), End.</summary>
+        /// <summary>Rename: Begin (Value: a TDValueArgs to fill), Run (Value: the text; Error refuses it), End.</summary>
         public event EditItemHandler EditItemEvent;
         public event ItemHandler OpenItemEvent;
         public event ItemHandler ClickItemEvent;
@@ -53,9 +52,9 @@ namespace TDDrawUser
         public event PlayerButtonHandler PlayerButtonEvent;
         public event PlayerPositionHandler PlayerPositionEvent;
         public event PlayerVolumeHandler PlayerVolumeEvent;
-        /// <summary>Mouse wheel over the picture; Zoom true = zoom out.</summary>
+        /// <summary>Mouse wheel over the picture (Zoom true = out), Location relative to the picture area.</summary>
         public event PlayerZoomHandler PlayerZoomEvent;
-        /// <summary>The picture dragged (pan), Location relative to the picture area.</summary>
+        /// <summary>The picture dragged, Location relative to the picture area.</summary>
         public event PlayerLocationHandler PlayerLocationEvent;
         public event DragHandler DragEnterEvent;
         public event DragHandler DragDropEvent;
@@ -65,16 +64,13 @@ namespace TDDrawUser
         {
             public TDImageGroupItem Group;
             public int Index;
-            public Rectangle Caption;
-            public Rectangle Tool;
-            public Rectangle Header;
-            public Rectangle Body;
+            public Rectangle Caption, Tool, Header, Body;
             public Size Cell;
             public int PerLine;
             public int Bottom;
         }
 
-        private enum HitType { None, Caption, ViewButton, ToolToggle, Tool, Header, HeaderEdge, Row, RowPreview, RowOpen, RowClick, PreviewClose, PreviewPlayer, PreviewView, PanelButton }
+        private enum HitType { None, Caption, ViewButton, ToolToggle, Tool, Header, HeaderEdge, Row, RowClick, RowPreview, RowOpen, PreviewClose, PreviewPlayer, PreviewView }
 
         private class Hit
         {
@@ -86,9 +82,10 @@ namespace TDDrawUser
 
         private enum DragMode { None, Click, Band, Slider, ColumnSize, Seek, Pan, Volume }
 
-        private enum Glyph { Play, Pause, Stop, Close, Previous, Next, SkipBackward, SkipForward, Repeat, Grid, Resize, Background, Speaker, Mute, Open, Enlarge, ArrowRight, ArrowDown, ArrowUp, Column, List, Tools, Size, Quality, Title }
+        private enum Glyph { Close, Previous, SkipBackward, Play, Stop, SkipForward, Next, Repeat, Grid, Resize, Background, Speaker, Pause, Mute, Open, Enlarge, ArrowRight, ArrowDown, ArrowUp, Column, List, Tools, Size, Quality, Title }
 
-        private enum PlayerButton { Close, Previous, SkipBackward, Pause, Stop, SkipForward, Next, Seek, Repeat, Strip, Resize, Background, Mute, Volume }
+        /// <summary>The player bar: seven buttons at the left, five and the volume at the right, the seek bar between.</summary>
+        private enum PlayerButton { Close, Previous, SkipBackward, Pause, Stop, SkipForward, Next, Repeat, Strip, Resize, Background, Mute, Volume, Seek }
 
         private const long SkipTicks = 100000000;
 
@@ -100,15 +97,13 @@ namespace TDDrawUser
         private readonly VScrollBar MyScrollBar = new VScrollBar();
         private readonly TextBox MyEditor = new TextBox();
         private readonly Timer MyEditTimer = new Timer();
+        private readonly int MyPad, MyCaptionHeight, MyToolHeight, MyLineHeight, MyButtonSize, MyBarHeight, MyTimeWidth;
 
-        private readonly int MyPad, MyCaptionHeight, MyToolHeight, MyLineHeight, MyButtonSize, MyBarHeight;
         private int MyDocHeight;
         private int MyScroll;
-
         private TDDrawImage MyToolImageStrip;
-        private bool[] MyStripEmpty;
+        private sbyte[] MyStripState;
         private TDPanelControl MyPanel;
-        private bool MyPanelButton;
 
         private Hit MyHover;
         private Hit MyDownHit;
@@ -138,9 +133,8 @@ namespace TDDrawUser
         private bool MyPlayerHide;
         private TDDrawImage MyPlayerImage;
         private int MyPlayerVolumeIndex = 5;
-        private bool MyPlayerError;
         private string MyPlayerTextTitle;
-        private PlayerButton? MyPlayerHover;
+        private int MyPlayerHover = -1;
 
         public TDImageGroupControl()
         {
@@ -152,9 +146,9 @@ namespace TDDrawUser
             MyToolHeight = TDGlobalSetting.ZoomInt32(28);
             MyButtonSize = TDGlobalSetting.ZoomInt32(24);
             MyBarHeight = TDGlobalSetting.ZoomInt32(36);
+            MyTimeWidth = TextRenderer.MeasureText("00:00:00 / 00:00:00", Font).Width;
             ToolSliderPadding = TDGlobalSetting.ZoomPadding(2, 0, 6, 0);
             ToolSliderSize = TDGlobalSetting.ZoomInt32(24);
-            PlayerVolume = 1;
             PlayerPosition = -1;
             MyFormat.LineAlignment = StringAlignment.Center;
             MyFormat.Trimming = StringTrimming.EllipsisCharacter;
@@ -176,14 +170,14 @@ namespace TDDrawUser
             MyEditor.LostFocus += delegate { EndEdit(true); };
             Controls.Add(MyEditor);
 
+            // A click on the text of the selected row renames it, unless a double click follows.
             MyEditTimer.Interval = SystemInformation.DoubleClickTime;
             MyEditTimer.Tick += delegate
             {
                 MyEditTimer.Stop();
-                Hit Pending = MyEditPending;
-                MyEditPending = null;
-                int Row = Pending == null ? -1 : Pending.Box.Group.ItemList.IndexOf(MyEditPendingRow);
-                if (Row >= 0 && FindBox(Pending.Box.Group) != null && MySelectList.Count == 1) BeginEdit(Pending.Box.Group, Row, Pending.TextIndex);
+                TDImageGroupItem Group = MyEditPending.Box.Group;
+                int Row = Group.ItemList.IndexOf(MyEditPendingRow);
+                if (Row >= 0 && FindBox(Group) != null && MySelectList.Count == 1) BeginEdit(Group, Row, MyEditPending.TextIndex);
             };
         }
 
@@ -191,21 +185,23 @@ namespace TDDrawUser
         public Padding ToolSliderPadding { get; private set; }
         /// <summary>Width of the icon part of a slider.</summary>
         public int ToolSliderSize { get; private set; }
-        /// <summary>Icons of the toolbar and of strip columns, cells of ToolImageStripRect's size.</summary>
+
+        /// <summary>Icons for tools and strip columns, in cells of ToolImageStripRect's size.</summary>
         public TDDrawImage ToolImageStrip
         {
             get { return MyToolImageStrip; }
             set
             {
                 MyToolImageStrip = value;
-                MyStripEmpty = null;
+                MyStripState = null;
             }
         }
-        /// <summary>Location of an icon in a tool button, and the cell size of the strip.</summary>
+
+        /// <summary>Location of the icon in a tool button, and the cell size of the strip.</summary>
         public Rectangle ToolImageStripRect { get; set; }
-        /// <summary>Group captions show the selected count next to the row count.</summary>
+        /// <summary>Captions show the selected count next to the row count.</summary>
         public bool ShowSelectCount { get; set; }
-        /// <summary>Background colour 0xAARRGGBB (the thumbnail makers fill opaque pictures with it).</summary>
+        /// <summary>Background colour 0xAARRGGBB; the thumbnail makers fill opaque pictures with it.</summary>
         public new uint BackColor { get { return 0xFFFFFFFF; } }
         public Size PanelSize { get; set; }
 
@@ -219,8 +215,7 @@ namespace TDDrawUser
                 if (MyPanel != null) Controls.Remove(MyPanel);
                 MyPanel = value;
                 if (MyPanel != null) Controls.Add(MyPanel);
-                Relayout();
-                Invalidate();
+                UpdateList();
             }
         }
 
@@ -235,7 +230,7 @@ namespace TDDrawUser
         }
 
         public int RowSelectCount { get { return MySelectList.Count; } }
-        /// <summary>The selected rows in view order (rebuilt by UpdateSelectList).</summary>
+        /// <summary>The selected rows in view order.</summary>
         public List<TDImageGroupRowItem> RowSelectList { get { return MySelectList; } }
 
         public bool PlayerShow
@@ -247,8 +242,7 @@ namespace TDDrawUser
                 MyPlayerShow = value;
                 if (!value) PlayerImage = null;
                 EndEdit(false);
-                Relayout();
-                Invalidate();
+                UpdateList();
             }
         }
 
@@ -281,7 +275,7 @@ namespace TDDrawUser
             set { PlayerVolumeIndex = (int)Math.Round(value * 5); }
         }
 
-        /// <summary>Background of the frame strip, of pictures, of audio and of video: 0 light, 1 dark.</summary>
+        /// <summary>Backgrounds of the frame strip, pictures, audio and video: 0 light, 1 dark.</summary>
         public int PlayerFramesColorIndex { get; set; }
         public int PlayerImageColorIndex { get; set; }
         public int PlayerAudioColorIndex { get; set; }
@@ -311,7 +305,7 @@ namespace TDDrawUser
         public long PlayerPosition { get; set; }
         public string PlayerTextError { get; set; }
 
-        /// <summary>Title of the file shown; a new title starts a new file (no frame, no error yet).</summary>
+        /// <summary>Title of the file shown; a new title starts a new file: no frame, no error, disabled.</summary>
         public string PlayerTextTitle
         {
             get { return MyPlayerTextTitle; }
@@ -319,23 +313,17 @@ namespace TDDrawUser
             {
                 MyPlayerTextTitle = value;
                 PlayerImage = null;
-                MyPlayerError = false;
+                PlayerError = false;
                 PlayerEnable = false;
                 PlayerUseThumbnail = false;
             }
         }
 
         public bool PlayerEnable { get; set; }
-
-        public bool PlayerError
-        {
-            get { return MyPlayerError; }
-            set { MyPlayerError = value; }
-        }
-
+        public bool PlayerError { get; set; }
         public string[] PlayerAudioTextArray { get; set; }
 
-        /// <summary>The frame strip of the row in the player or preview.</summary>
+        /// <summary>The frame strip of the row in the player or the preview.</summary>
         public TDImageGroupPlayerItem PlayerItem
         {
             get
@@ -348,22 +336,17 @@ namespace TDDrawUser
         /// <summary>The large player shows the frame strip instead of the frame.</summary>
         public bool PlayerUseThumbnail { get; set; }
         public bool PreviewShow { get { return MyPreviewRow != null; } }
-
         /// <summary>Size of the picture area of the large player.</summary>
-        public Size ControlSize
-        {
-            get { return PlayerViewRect().Size; }
-        }
+        public Size ControlSize { get { return PlayerViewRect().Size; } }
         #endregion
 
         #region Public methods
-        /// <summary>Gives the side panel a close button above it.</summary>
+        /// <summary>Nothing to add: the owner shows and hides the panel through Panel.</summary>
         public void CreatePanelButton(TDButtonColor Color)
         {
-            MyPanelButton = true;
         }
 
-        /// <summary>Sizes a slider so that each value step is StepWidth pixels wide.</summary>
+        /// <summary>Sizes a slider so that each value step is StepWidth wide.</summary>
         public void UpdateToolSliderWidth(TDImageGroupToolItem ToolItem, int StepWidth)
         {
             ToolItem.Width = ToolSliderPadding.Horizontal + ToolSliderSize + (ToolItem.MaxValue - ToolItem.MinValue) * StepWidth + ToolItem.TextWidth;
@@ -372,12 +355,12 @@ namespace TDDrawUser
         public void UpdateColumnAutoSize(TDImageGroupItem GroupItem, int ColumnIndex)
         {
             AutoSizeColumn(GroupItem, GroupItem.ColumnToolArray[ColumnIndex]);
-            UpdateList();
+            Invalidate();
         }
 
         public void Remove(TDImageGroupItem GroupItem)
         {
-            if (MyPreviewGroup == GroupItem) ClosePreview(true);
+            if (MyPreviewGroup == GroupItem) ClosePreview();
             MyGroupList.Remove(GroupItem);
             Relayout();
         }
@@ -394,27 +377,23 @@ namespace TDDrawUser
             Relayout();
         }
 
-        /// <summary>Drops every group, the selection, the preview and the player (no events).</summary>
+        /// <summary>Drops every group, the selection, the preview and the player, without events.</summary>
         public void ClearList()
         {
             EndEdit(false);
             MyGroupList.Clear();
             MySelectList.Clear();
-            MyPreviewRow = null;
-            MyPreviewGroup = null;
-            MyPlayerRow = null;
-            MyPlayerGroup = null;
+            MyPreviewRow = MyPlayerRow = MyAnchorRow = null;
+            MyPreviewGroup = MyPlayerGroup = null;
             MyHover = null;
-            MyAnchorRow = null;
             MyDrag = DragMode.None;
             MyPlayerShow = false;
             PlayerImage = null;
             MyScroll = 0;
-            Relayout();
-            Invalidate();
+            UpdateList();
         }
 
-        /// <summary>Adds the row to the group's ItemList (shown once the group is).</summary>
+        /// <summary>Adds the row to the group's ItemList; it shows once the group is shown.</summary>
         public void AddRowItem(TDImageGroupItem GroupItem, TDImageGroupRowItem RowItem)
         {
             GroupItem.ItemList.Add(RowItem);
@@ -423,7 +402,7 @@ namespace TDDrawUser
 
         public void RemoveRowItem(TDImageGroupItem GroupItem, TDImageGroupRowItem RowItem)
         {
-            if (MyPreviewRow == RowItem) ClosePreview(true);
+            if (MyPreviewRow == RowItem) ClosePreview();
             if (MyEditRow == RowItem) EndEdit(false);
             GroupItem.ItemList.Remove(RowItem);
             MySelectList.Remove(RowItem);
@@ -433,9 +412,8 @@ namespace TDDrawUser
 
         public void UpdateTextItem(TDImageGroupRowItem RowItem, int TextIndex, string Text)
         {
-            TDImageGroupTextItem TextItem = RowItem.TextArray[TextIndex];
-            if (TextItem == null) RowItem.TextArray[TextIndex] = new TDImageGroupTextItem(false, Text);
-            else TextItem.Text = Text;
+            if (RowItem.TextArray[TextIndex] == null) RowItem.TextArray[TextIndex] = new TDImageGroupTextItem(false, Text);
+            else RowItem.TextArray[TextIndex].Text = Text;
             Invalidate();
         }
 
@@ -506,9 +484,7 @@ namespace TDDrawUser
         #region Layout
         private int GroupAreaWidth()
         {
-            int Width = ClientSize.Width;
-            if (PanelShown()) Width -= PanelSize.Width;
-            if (MyScrollBar.Visible) Width -= MyScrollBar.Width;
+            int Width = ClientSize.Width - (PanelShown() ? PanelSize.Width : 0) - (MyScrollBar.Visible ? MyScrollBar.Width : 0);
             return Math.Max(0, Width);
         }
 
@@ -517,51 +493,29 @@ namespace TDDrawUser
             return MyPanel != null && !MyPlayerShow;
         }
 
-        private int PanelTop()
-        {
-            return MyPanelButton ? MyCaptionHeight : 0;
-        }
-
         private static TDImageGroupToolItem[] GetToolArray(TDImageGroupItem Group)
         {
-            TDImageGroupToolItem[] Tools = null;
-            if (Group.Type == TDImageGroupType.List) Tools = Group.ListToolArray;
-            if (Group.Type == TDImageGroupType.Thumbnail) Tools = Group.ThumbnailToolArray;
+            TDImageGroupToolItem[] Tools = Group.Type == TDImageGroupType.List ? Group.ListToolArray : Group.Type == TDImageGroupType.Thumbnail ? Group.ThumbnailToolArray : null;
             return Tools != null && Tools.Length > 0 ? Tools : null;
         }
 
-        private int ColumnRowHeight(TDImageGroupItem Group)
-        {
-            return Group.ColumnItemHeight > 0 ? Group.ColumnItemHeight : Font.Height + TDGlobalSetting.ZoomInt32(10);
-        }
-
-        private Size ListBoxSize(TDImageGroupItem Group)
+        /// <summary>The picture box: ListImageWidth x ListImageHeight in the list, ImageWidth x ImageHeight in thumbnails.</summary>
+        private static Size BoxSize(TDImageGroupItem Group)
         {
             if (Group.Type == TDImageGroupType.List && Group.ListImageWidth > 0) return new Size(Group.ListImageWidth, Group.ListImageHeight);
             return new Size(Math.Max(16, Group.ImageWidth), Math.Max(16, Group.ImageHeight));
         }
 
-        private Size CellSize(TDImageGroupItem Group)
-        {
-            Size Box = ListBoxSize(Group);
-            if (Group.Type == TDImageGroupType.List)
-            {
-                int TextHeight = Math.Max(1, Group.ListTextCount) * MyLineHeight;
-                return new Size(Box.Width + MyPad * 3 + TDGlobalSetting.ZoomInt32(200), Math.Max(Box.Height, TextHeight) + MyPad * 2);
-            }
-            return new Size(Box.Width + MyPad * 2, Box.Height + MyPad * 2 + (Group.UseTitle ? MyLineHeight : 0));
-        }
-
-        /// <summary>Places every shown group (a group is shown while it has rows), the scroll bar, the panel and the editor.</summary>
+        /// <summary>Places the shown groups (a group shows while it has rows), the scroll bar, the panel and the editor.</summary>
         private void Relayout()
         {
             MyBoxList.Clear();
-            int Width = GroupAreaWidth();
-            int y = 0;
+            int Width = GroupAreaWidth(), y = 0;
             for (int i = 0; i < MyGroupList.Count; i++)
             {
                 TDImageGroupItem Group = MyGroupList[i];
-                if (Group.ItemList == null || Group.ItemList.Count == 0) continue;
+                int Count = Group.ItemList.Count;
+                if (Count == 0) continue;
                 GroupBox Box = new GroupBox { Group = Group, Index = i };
                 Box.Caption = new Rectangle(0, y, Width, MyCaptionHeight);
                 y += MyCaptionHeight;
@@ -572,26 +526,22 @@ namespace TDDrawUser
                         Box.Tool = new Rectangle(0, y, Width, MyToolHeight);
                         y += MyToolHeight;
                     }
-                    int Count = Group.ItemList.Count;
                     if (Group.Type == TDImageGroupType.Column)
                     {
-                        int Height = ColumnRowHeight(Group);
-                        Box.Cell = new Size(Width, Height);
+                        Box.Cell = new Size(Width, Group.ColumnItemHeight > 0 ? Group.ColumnItemHeight : MyCaptionHeight);
                         Box.PerLine = 1;
                         if (Group.ColumnToolArray != null)
                         {
-                            Box.Header = new Rectangle(0, y, Width, Height);
-                            y += Height;
-                            foreach (TDImageGroupColumnItem Column in Group.ColumnToolArray)
-                            {
-                                if (Column.Width <= 0) AutoSizeColumn(Group, Column);
-                            }
+                            Box.Header = new Rectangle(0, y, Width, Box.Cell.Height);
+                            y += Box.Cell.Height;
                         }
-                        Box.Body = new Rectangle(0, y, Width, Count * Height);
+                        Box.Body = new Rectangle(0, y, Width, Count * Box.Cell.Height);
                     }
                     else
                     {
-                        Box.Cell = CellSize(Group);
+                        Size Image = BoxSize(Group);
+                        if (Group.Type == TDImageGroupType.List) Box.Cell = new Size(Image.Width + MyPad * 3 + TDGlobalSetting.ZoomInt32(200), Math.Max(Image.Height, Group.ListTextCount * MyLineHeight) + MyPad * 2);
+                        else Box.Cell = new Size(Image.Width + MyPad * 2, Image.Height + MyPad * 2 + (Group.UseTitle ? MyLineHeight : 0));
                         Box.PerLine = Math.Max(1, (Width - MyPad * 2) / Box.Cell.Width);
                         Box.Body = new Rectangle(MyPad, y + MyPad / 2, Box.PerLine * Box.Cell.Width, (Count + Box.PerLine - 1) / Box.PerLine * Box.Cell.Height);
                     }
@@ -622,69 +572,56 @@ namespace TDDrawUser
             if (MyPanel != null)
             {
                 MyPanel.Visible = PanelShown();
-                MyPanel.SetBounds(ClientSize.Width - PanelSize.Width, PanelTop(), PanelSize.Width, PanelSize.Height);
+                MyPanel.SetBounds(ClientSize.Width - PanelSize.Width, 0, PanelSize.Width, PanelSize.Height);
             }
             PlaceEditor();
         }
 
+        /// <summary>A text column as wide as its widest text; other columns as wide as a button.</summary>
         private void AutoSizeColumn(TDImageGroupItem Group, TDImageGroupColumnItem Column)
         {
+            Column.AutoCount = Column.ItemTextIndex < 0 ? -1 : Group.ItemList.Count;
             if (Column.ItemTextIndex < 0)
             {
-                if (Column.Width <= 0) Column.Width = MyButtonSize;
+                Column.Width = Math.Max(Column.Width, MyButtonSize);
                 return;
             }
             int Width = TextRenderer.MeasureText(Column.Text ?? "", Font).Width;
             foreach (TDImageGroupRowItem Row in Group.ItemList)
             {
-                TDImageGroupTextItem Text = Row.TextArray[Column.ItemTextIndex];
-                if (Text != null && !string.IsNullOrEmpty(Text.Text)) Width = Math.Max(Width, TextRenderer.MeasureText(Text.Text, Font).Width);
+                string Text = RowText(Row, Column.ItemTextIndex);
+                if (!string.IsNullOrEmpty(Text)) Width = Math.Max(Width, TextRenderer.MeasureText(Text, Font).Width);
             }
             Column.Width = Math.Min(TDGlobalSetting.ZoomInt32(400), Width + MyPad * 3);
         }
 
         private GroupBox FindBox(TDImageGroupItem Group)
         {
-            foreach (GroupBox Box in MyBoxList)
-            {
-                if (Box.Group == Group) return Box;
-            }
-            return null;
+            return MyBoxList.Find(delegate (GroupBox Box) { return Box.Group == Group; });
         }
 
-        private Rectangle RowRect(GroupBox Box, int Row)
+        private static Rectangle RowRect(GroupBox Box, int Row)
         {
             return new Rectangle(Box.Body.X + Row % Box.PerLine * Box.Cell.Width, Box.Body.Y + Row / Box.PerLine * Box.Cell.Height, Box.Cell.Width, Box.Cell.Height);
         }
 
-        private int RowAt(GroupBox Box, Point Doc)
-        {
-            if (!Box.Body.Contains(Doc)) return -1;
-            int Row = (Doc.Y - Box.Body.Y) / Box.Cell.Height * Box.PerLine + (Doc.X - Box.Body.X) / Box.Cell.Width;
-            return Row < Box.Group.ItemList.Count ? Row : -1;
-        }
-
-        private Rectangle[] ColumnRects(TDImageGroupItem Group, int Y, int Height)
+        private static Rectangle[] ColumnRects(TDImageGroupItem Group, int Y, int Height)
         {
             Rectangle[] Rects = new Rectangle[Group.ColumnToolArray.Length];
-            int x = 0;
-            for (int i = 0; i < Rects.Length; i++)
-            {
-                Rects[i] = new Rectangle(x, Y, Group.ColumnToolArray[i].Width, Height);
-                x += Rects[i].Width;
-            }
+            for (int i = 0, x = 0; i < Rects.Length; x += Rects[i++].Width) Rects[i] = new Rectangle(x, Y, Group.ColumnToolArray[i].Width, Height);
             return Rects;
         }
 
         /// <summary>The picture box of a list or thumbnail cell.</summary>
-        private Rectangle ImageBoxRect(GroupBox Box, Rectangle Cell)
+        private Rectangle ImageRect(GroupBox Box, int Row)
         {
-            Size Size = ListBoxSize(Box.Group);
+            Rectangle Cell = RowRect(Box, Row);
+            Size Size = BoxSize(Box.Group);
             if (Box.Group.Type == TDImageGroupType.List) return new Rectangle(Cell.X + MyPad, Cell.Y + (Cell.Height - Size.Height) / 2, Size.Width, Size.Height);
             return new Rectangle(Cell.X + (Cell.Width - Size.Width) / 2, Cell.Y + MyPad, Size.Width, Size.Height);
         }
 
-        /// <summary>Where a row text is shown (document coordinates); empty when it is not shown.</summary>
+        /// <summary>Where a row text shows (document coordinates); empty when it does not.</summary>
         private Rectangle TextRect(GroupBox Box, int Row, int TextIndex)
         {
             TDImageGroupItem Group = Box.Group;
@@ -698,12 +635,8 @@ namespace TDDrawUser
                 }
                 return Rectangle.Empty;
             }
-            Rectangle Image = ImageBoxRect(Box, Cell);
-            if (Group.Type == TDImageGroupType.Thumbnail)
-            {
-                if (!Group.UseTitle || TextIndex != Group.ThumbnailTextIndex) return Rectangle.Empty;
-                return new Rectangle(Cell.X + 2, Image.Bottom + MyPad / 2, Cell.Width - 4, MyLineHeight);
-            }
+            Rectangle Image = ImageRect(Box, Row);
+            if (Group.Type == TDImageGroupType.Thumbnail) return Group.UseTitle && TextIndex == Group.ThumbnailTextIndex ? new Rectangle(Cell.X + 2, Image.Bottom + MyPad / 2, Cell.Width - 4, MyLineHeight) : Rectangle.Empty;
             int Line = TextIndex - Group.ListTextIndex;
             if (Line < 0 || Line >= Group.ListTextCount) return Rectangle.Empty;
             int Top = Cell.Y + (Cell.Height - Group.ListTextCount * MyLineHeight) / 2;
@@ -714,68 +647,33 @@ namespace TDDrawUser
         private Rectangle CornerRect(Rectangle Image, int Corner)
         {
             int s = Math.Min(MyButtonSize, Math.Min(Image.Width, Image.Height) / 2);
-            int x = Corner == 0 || Corner == 3 ? Image.X + 2 : Image.Right - s - 2;
-            int y = Corner < 2 ? Image.Bottom - s - 2 : Image.Y + 2;
-            return new Rectangle(x, y, s, s);
+            return new Rectangle(Corner == 0 || Corner == 3 ? Image.X + 2 : Image.Right - s - 2, Corner < 2 ? Image.Bottom - s - 2 : Image.Y + 2, s, s);
         }
 
-        private Rectangle[] CaptionButtons(GroupBox Box, out HitType[] Types)
+        /// <summary>Caption buttons: slots 0..2 switch to that view type, slot 3 shows the toolbar; empty when not shown.</summary>
+        private Rectangle CaptionButton(GroupBox Box, int Slot)
         {
             TDImageGroupItem Group = Box.Group;
-            List<Rectangle> Rects = new List<Rectangle>();
-            List<HitType> TypeList = new List<HitType>();
+            bool[] Use = { Group.UseColumn, Group.UseList, Group.UseThumbnail, GetToolArray(Group) != null };
+            if (!Use[0] && !Use[1] || !Use[0] && !Use[2] || !Use[1] && !Use[2]) Use[0] = Use[1] = Use[2] = false;
+            if (!Use[Slot]) return Rectangle.Empty;
             int x = Box.Caption.Right - MyPad;
-            if (GetToolArray(Group) != null)
+            for (int i = 3; i >= Slot; i--)
             {
-                x -= MyButtonSize;
-                Rects.Add(new Rectangle(x, Box.Caption.Y + (MyCaptionHeight - MyButtonSize) / 2, MyButtonSize, MyButtonSize));
-                TypeList.Add(HitType.ToolToggle);
-                x -= MyPad;
+                if (Use[i]) x -= MyButtonSize + (i == 3 && Slot < 3 ? MyPad : 0);
             }
-            bool[] Use = { Group.UseColumn, Group.UseList, Group.UseThumbnail };
-            if ((Use[0] ? 1 : 0) + (Use[1] ? 1 : 0) + (Use[2] ? 1 : 0) > 1)
-            {
-                for (int i = 2; i >= 0; i--)
-                {
-                    if (!Use[i]) continue;
-                    x -= MyButtonSize;
-                    Rects.Add(new Rectangle(x, Box.Caption.Y + (MyCaptionHeight - MyButtonSize) / 2, MyButtonSize, MyButtonSize));
-                    TypeList.Add(HitType.ViewButton);
-                }
-            }
-            Types = TypeList.ToArray();
-            return Rects.ToArray();
-        }
-
-        /// <summary>The view type a caption button stands for (buttons run right to left).</summary>
-        private static int ViewOfButton(TDImageGroupItem Group, int Button, int FirstView)
-        {
-            bool[] Use = { Group.UseColumn, Group.UseList, Group.UseThumbnail };
-            int n = FirstView;
-            for (int i = 2; i >= 0; i--)
-            {
-                if (!Use[i]) continue;
-                if (n == Button) return i;
-                n++;
-            }
-            return -1;
+            return new Rectangle(x, Box.Caption.Y + (MyCaptionHeight - MyButtonSize) / 2, MyButtonSize, MyButtonSize);
         }
 
         private Rectangle[] ToolRects(GroupBox Box)
         {
             TDImageGroupToolItem[] Tools = GetToolArray(Box.Group);
             Rectangle[] Rects = new Rectangle[Tools.Length];
-            int x = MyPad;
-            for (int i = 0; i < Tools.Length; i++)
-            {
-                int Width = Tools[i].Width > 0 ? Tools[i].Width : MyButtonSize;
-                Rects[i] = new Rectangle(x, Box.Tool.Y + 2, Width, Box.Tool.Height - 4);
-                x += Width + 2;
-            }
+            for (int i = 0, x = MyPad; i < Tools.Length; x += Rects[i++].Width + 2) Rects[i] = new Rectangle(x, Box.Tool.Y + 2, Tools[i].Width > 0 ? Tools[i].Width : MyButtonSize, Box.Tool.Height - 4);
             return Rects;
         }
 
-        /// <summary>The track of a slider: from its icon to its value text.</summary>
+        /// <summary>The track of a slider, between its icon and its value text.</summary>
         private Rectangle SliderTrack(Rectangle Rect, TDImageGroupToolItem Tool)
         {
             int x = Rect.X + ToolSliderPadding.Left + ToolSliderSize;
@@ -787,27 +685,42 @@ namespace TDDrawUser
             return new Rectangle(0, 0, ClientSize.Width, Math.Max(1, ClientSize.Height - (MyPlayerHide ? 0 : MyBarHeight)));
         }
 
-        private List<KeyValuePair<PlayerButton, Rectangle>> PlayerButtons()
+        /// <summary>The places of the player bar, indexed by PlayerButton.</summary>
+        private Rectangle[] PlayerRects()
         {
-            List<KeyValuePair<PlayerButton, Rectangle>> List = new List<KeyValuePair<PlayerButton, Rectangle>>();
-            int y = ClientSize.Height - MyBarHeight + (MyBarHeight - MyButtonSize) / 2, x = MyPad, s = MyButtonSize;
-            PlayerButton[] Left = { PlayerButton.Close, PlayerButton.Previous, PlayerButton.SkipBackward, PlayerButton.Pause, PlayerButton.Stop, PlayerButton.SkipForward, PlayerButton.Next };
-            foreach (PlayerButton Button in Left)
+            Rectangle[] Rects = new Rectangle[14];
+            int s = MyButtonSize, y = ClientSize.Height - MyBarHeight + (MyBarHeight - s) / 2, Right = ClientSize.Width - MyPad - s * 2;
+            for (int i = 0; i < 7; i++) Rects[i] = new Rectangle(MyPad + i * (s + 2), y, s, s);
+            Rects[(int)PlayerButton.Volume] = new Rectangle(Right, y, s * 2, s);
+            for (int i = (int)PlayerButton.Mute; i >= (int)PlayerButton.Repeat; i--) Rects[i] = new Rectangle(Right -= s + 2, y, s, s);
+            Rects[(int)PlayerButton.Seek] = new Rectangle(Rects[6].Right + MyPad, y, Math.Max(1, Right - MyTimeWidth - Rects[6].Right - MyPad * 3), s);
+            return Rects;
+        }
+
+        private int PlayerHit(Point Client)
+        {
+            Rectangle[] Rects = PlayerRects();
+            for (int i = 0; i < Rects.Length && !MyPlayerHide; i++)
             {
-                List.Add(new KeyValuePair<PlayerButton, Rectangle>(Button, new Rectangle(x, y, s, s)));
-                x += s + 2;
+                if (Rects[i].Contains(Client)) return i;
             }
-            int Right = ClientSize.Width - MyPad - s * 2;
-            List.Add(new KeyValuePair<PlayerButton, Rectangle>(PlayerButton.Volume, new Rectangle(Right, y, s * 2, s)));
-            PlayerButton[] RightButtons = { PlayerButton.Mute, PlayerButton.Background, PlayerButton.Resize, PlayerButton.Strip, PlayerButton.Repeat };
-            foreach (PlayerButton Button in RightButtons)
-            {
-                Right -= s + 2;
-                List.Add(new KeyValuePair<PlayerButton, Rectangle>(Button, new Rectangle(Right, y, s, s)));
-            }
-            int TimeWidth = TextRenderer.MeasureText("00:00:00 / 00:00:00", Font).Width;
-            List.Add(new KeyValuePair<PlayerButton, Rectangle>(PlayerButton.Seek, new Rectangle(x + MyPad, y, Math.Max(1, Right - TimeWidth - x - MyPad * 3), s)));
-            return List;
+            return -1;
+        }
+
+        /// <summary>The picture area in client coordinates: the large player's, or the preview box.</summary>
+        private Rectangle ViewRect()
+        {
+            GroupBox Box = MyPreviewRow == null ? null : FindBox(MyPreviewGroup);
+            if (MyPlayerShow || Box == null || !MyPreviewGroup.Expanded) return PlayerViewRect();
+            Rectangle Image = ImageRect(Box, MyPreviewGroup.ItemList.IndexOf(MyPreviewRow));
+            Image.Offset(0, -MyScroll);
+            return Image;
+        }
+
+        private Point ViewPoint(Point Client)
+        {
+            Rectangle View = ViewRect();
+            return new Point(Client.X - View.X, Client.Y - View.Y);
         }
         #endregion
 
@@ -815,106 +728,68 @@ namespace TDDrawUser
         private Hit HitTest(Point Client)
         {
             Hit Result = new Hit();
-            if (MyPlayerShow) return Result;
-            if (Client.X >= GroupAreaWidth())
+            if (MyPlayerShow || Client.X >= GroupAreaWidth()) return Result;
+            Point Doc = new Point(Client.X, Client.Y + MyScroll);
+            GroupBox Box = MyBoxList.Find(delegate (GroupBox B) { return Doc.Y >= B.Caption.Top && Doc.Y < B.Bottom; });
+            if (Box == null) return Result;
+            Result.Box = Box;
+            TDImageGroupItem Group = Box.Group;
+            if (Box.Caption.Contains(Doc))
             {
-                if (PanelShown() && MyPanelButton && PanelCloseRect().Contains(Client)) Result.Type = HitType.PanelButton;
+                Result.Type = HitType.Caption;
+                for (int i = 0; i < 4; i++)
+                {
+                    if (!CaptionButton(Box, i).Contains(Doc)) continue;
+                    Result.Type = i == 3 ? HitType.ToolToggle : HitType.ViewButton;
+                    Result.Index = i;
+                }
                 return Result;
             }
-            Point Doc = new Point(Client.X, Client.Y + MyScroll);
-            foreach (GroupBox Box in MyBoxList)
+            Rectangle[] Rects = Box.Tool.Contains(Doc) ? ToolRects(Box) : Box.Header.Contains(Doc) ? ColumnRects(Group, Box.Header.Y, Box.Header.Height) : new Rectangle[0];
+            for (int i = 0; i < Rects.Length; i++)
             {
-                if (Doc.Y < Box.Caption.Top || Doc.Y >= Box.Bottom) continue;
-                Result.Box = Box;
-                TDImageGroupItem Group = Box.Group;
-                if (Box.Caption.Contains(Doc))
+                if (Rects[i].Contains(Doc)) Result.Index = i;
+                if (!Box.Header.IsEmpty && Group.ColumnToolArray[i].Sizeable && Math.Abs(Doc.X - Rects[i].Right) <= MyPad / 2)
                 {
-                    HitType[] Types;
-                    Rectangle[] Rects = CaptionButtons(Box, out Types);
-                    Result.Type = HitType.Caption;
-                    for (int i = 0; i < Rects.Length; i++)
-                    {
-                        if (!Rects[i].Contains(Doc)) continue;
-                        Result.Type = Types[i];
-                        Result.Index = Types[i] == HitType.ViewButton ? ViewOfButton(Group, i, Types[0] == HitType.ToolToggle ? 1 : 0) : i;
-                    }
+                    Result.Index = i;
+                    Result.Type = HitType.HeaderEdge;
                     return Result;
                 }
-                if (Box.Tool.Contains(Doc))
+            }
+            if (Rects.Length > 0)
+            {
+                if (Result.Index >= 0) Result.Type = Box.Tool.Contains(Doc) ? HitType.Tool : HitType.Header;
+                return Result;
+            }
+            if (!Box.Body.Contains(Doc)) return Result;
+            int Row = (Doc.Y - Box.Body.Y) / Box.Cell.Height * Box.PerLine + (Doc.X - Box.Body.X) / Box.Cell.Width;
+            if (Row >= Group.ItemList.Count) return Result;
+            Result.Type = HitType.Row;
+            Result.Index = Row;
+            if (Group.Type == TDImageGroupType.Column)
+            {
+                Rects = Group.ColumnToolArray == null ? new Rectangle[0] : ColumnRects(Group, Doc.Y, 1);
+                for (int i = 0; i < Rects.Length; i++)
                 {
-                    Rectangle[] Rects = ToolRects(Box);
-                    for (int i = 0; i < Rects.Length; i++)
-                    {
-                        if (Rects[i].Contains(Doc))
-                        {
-                            Result.Type = HitType.Tool;
-                            Result.Index = i;
-                        }
-                    }
-                    return Result;
-                }
-                if (Box.Header.Contains(Doc))
-                {
-                    Rectangle[] Rects = ColumnRects(Group, Box.Header.Y, Box.Header.Height);
-                    for (int i = 0; i < Rects.Length; i++)
-                    {
-                        if (Group.ColumnToolArray[i].Sizeable && Math.Abs(Doc.X - Rects[i].Right) <= TDGlobalSetting.ZoomInt32(3))
-                        {
-                            Result.Type = HitType.HeaderEdge;
-                            Result.Index = i;
-                            return Result;
-                        }
-                        if (Rects[i].Contains(Doc))
-                        {
-                            Result.Type = HitType.Header;
-                            Result.Index = i;
-                        }
-                    }
-                    return Result;
-                }
-                int Row = RowAt(Box, Doc);
-                if (Row < 0) return Result;
-                Result.Type = HitType.Row;
-                Result.Index = Row;
-                TDImageGroupRowItem RowItem = Group.ItemList[Row];
-                Rectangle Cell = RowRect(Box, Row);
-                if (Group.Type == TDImageGroupType.Column)
-                {
-                    if (Group.ColumnToolArray == null) return Result;
-                    Rectangle[] Rects = ColumnRects(Group, Cell.Y, Cell.Height);
-                    for (int i = 0; i < Rects.Length; i++)
-                    {
-                        if (!Rects[i].Contains(Doc)) continue;
-                        if (Group.ColumnToolArray[i].Clickable) Result.Type = HitType.RowClick;
-                        Result.TextIndex = Group.ColumnToolArray[i].ItemTextIndex;
-                    }
-                    return Result;
-                }
-                Rectangle Image = ImageBoxRect(Box, Cell);
-                if (RowItem == MyPreviewRow)
-                {
-                    if (CornerRect(Image, 2).Contains(Doc)) Result.Type = HitType.PreviewClose;
-                    else if (CornerRect(Image, 3).Contains(Doc)) Result.Type = HitType.PreviewPlayer;
-                    else if (Image.Contains(Doc)) Result.Type = HitType.PreviewView;
-                    return Result;
-                }
-                if (Group.UsePreview && CornerRect(Image, 0).Contains(Doc)) Result.Type = HitType.RowPreview;
-                else if (Group.UseOpen && CornerRect(Image, 1).Contains(Doc)) Result.Type = HitType.RowOpen;
-                int First = Group.Type == TDImageGroupType.List ? Group.ListTextIndex : Group.ThumbnailTextIndex;
-                int Count = Group.Type == TDImageGroupType.List ? Group.ListTextCount : 1;
-                for (int i = First; i < First + Count; i++)
-                {
-                    if (TextRect(Box, Row, i).Contains(Doc)) Result.TextIndex = i;
+                    if (!Rects[i].Contains(Doc)) continue;
+                    if (Group.ColumnToolArray[i].Clickable) Result.Type = HitType.RowClick;
+                    Result.TextIndex = Group.ColumnToolArray[i].ItemTextIndex;
                 }
                 return Result;
+            }
+            Rectangle Image = ImageRect(Box, Row);
+            if (Group.ItemList[Row] == MyPreviewRow)
+            {
+                Result.Type = CornerRect(Image, 2).Contains(Doc) ? HitType.PreviewClose : CornerRect(Image, 3).Contains(Doc) ? HitType.PreviewPlayer : Image.Contains(Doc) ? HitType.PreviewView : HitType.Row;
+            }
+            else if (Group.UsePreview && CornerRect(Image, 0).Contains(Doc)) Result.Type = HitType.RowPreview;
+            else if (Group.UseOpen && CornerRect(Image, 1).Contains(Doc)) Result.Type = HitType.RowOpen;
+            int First = Group.Type == TDImageGroupType.List ? Group.ListTextIndex : Group.ThumbnailTextIndex;
+            for (int i = First; i < First + (Group.Type == TDImageGroupType.List ? Group.ListTextCount : 1); i++)
+            {
+                if (TextRect(Box, Row, i).Contains(Doc)) Result.TextIndex = i;
             }
             return Result;
-        }
-
-        private Rectangle PanelCloseRect()
-        {
-            int s = MyCaptionHeight - 4;
-            return new Rectangle(ClientSize.Width - s - 2, 2, s, s);
         }
 
         private static bool SameHit(Hit A, Hit B)
@@ -923,9 +798,15 @@ namespace TDDrawUser
             return A.Type == B.Type && (A.Box == null ? null : A.Box.Group) == (B.Box == null ? null : B.Box.Group) && A.Index == B.Index && A.TextIndex == B.TextIndex;
         }
 
-        private bool IsHoverRow(GroupBox Box, int Row)
+        private bool IsHover(GroupBox Box, HitType Type, int Index)
         {
-            return MyHover != null && MyHover.Box != null && MyHover.Box.Group == Box.Group && MyHover.Index == Row && MyHover.Type >= HitType.Row;
+            return MyHover != null && MyHover.Box != null && MyHover.Box.Group == Box.Group && MyHover.Index == Index && (MyHover.Type == Type || Type == HitType.Row && MyHover.Type > Type);
+        }
+
+        /// <summary>The row of a hit, or null when the list has changed under it.</summary>
+        private static TDImageGroupRowItem RowOf(Hit H)
+        {
+            return H == null || H.Box == null || H.Index < 0 || H.Index >= H.Box.Group.ItemList.Count ? null : H.Box.Group.ItemList[H.Index];
         }
         #endregion
 
@@ -935,7 +816,6 @@ namespace TDDrawUser
             base.OnMouseDown(e);
             Focus();
             MyEditTimer.Stop();
-            MyEditPending = null;
             MyDrag = DragMode.None;
             MyDownPoint = e.Location;
             if (e.Button != MouseButtons.Left) return;
@@ -944,24 +824,20 @@ namespace TDDrawUser
                 PlayerMouseDown(e.Location);
                 return;
             }
-            Hit H = HitTest(e.Location);
-            MyDownHit = H;
+            Hit H = MyDownHit = HitTest(e.Location);
             TDImageGroupItem Group = H.Box == null ? null : H.Box.Group;
             switch (H.Type)
             {
                 case HitType.Caption:
                     Group.Expanded = !Group.Expanded;
-                    if (!Group.Expanded && MyPreviewGroup == Group) ClosePreview(true);
-                    UpdateList();
+                    if (MyPreviewGroup == Group) ClosePreview();
                     break;
                 case HitType.ViewButton:
-                    if (MyPreviewGroup == Group) ClosePreview(true);
+                    if (MyPreviewGroup == Group) ClosePreview();
                     Group.Type = (TDImageGroupType)H.Index;
-                    UpdateList();
                     break;
                 case HitType.ToolToggle:
                     Group.ExpandedTool = !Group.ExpandedTool;
-                    UpdateList();
                     break;
                 case HitType.Tool:
                     ToolDown(H);
@@ -969,6 +845,7 @@ namespace TDDrawUser
                 case HitType.HeaderEdge:
                     MyDrag = DragMode.ColumnSize;
                     MyDragValue = Group.ColumnToolArray[H.Index].Width;
+                    Group.ColumnToolArray[H.Index].AutoCount = -1;
                     break;
                 case HitType.Header:
                 case HitType.RowClick:
@@ -980,17 +857,14 @@ namespace TDDrawUser
                     OpenPreview(H);
                     break;
                 case HitType.PreviewClose:
-                    ClosePreview(true);
+                    ClosePreview();
                     break;
                 case HitType.PreviewPlayer:
                     OpenPlayer(true, Group, MyPreviewRow);
                     break;
                 case HitType.PreviewView:
                     MyDrag = DragMode.Pan;
-                    if (PlayerLocationEvent != null) PlayerLocationEvent(TDImageGroupAction.Begin, ViewPoint(e.Location));
-                    break;
-                case HitType.PanelButton:
-                    Panel = null;
+                    PlayerLocationEvent?.Invoke(TDImageGroupAction.Begin, ViewPoint(e.Location));
                     break;
                 case HitType.Row:
                     RowDown(H);
@@ -1001,60 +875,50 @@ namespace TDDrawUser
                     MyBand = new Rectangle(MyBandStart, Size.Empty);
                     MyBandBase = new HashSet<TDImageGroupRowItem>();
                     if ((ModifierKeys & Keys.Control) != 0) MyBandBase.UnionWith(MySelectList);
-                    if (MultiSelectEvent != null) MultiSelectEvent(TDImageGroupAction.Begin, MySelectList.Count);
+                    MultiSelectEvent?.Invoke(TDImageGroupAction.Begin, MySelectList.Count);
                     SelectBand();
                     break;
             }
-            Invalidate();
+            UpdateList();
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (MyPlayerShow && MyDrag == DragMode.None)
-            {
-                PlayerButton? Over = null;
-                foreach (KeyValuePair<PlayerButton, Rectangle> Pair in PlayerButtons())
-                {
-                    if (!MyPlayerHide && Pair.Value.Contains(e.Location)) Over = Pair.Key;
-                }
-                if (Over != MyPlayerHover)
-                {
-                    MyPlayerHover = Over;
-                    Invalidate();
-                }
-                return;
-            }
             switch (MyDrag)
             {
                 case DragMode.None:
-                    Hit H = HitTest(e.Location);
-                    if (!SameHit(H, MyHover))
+                    if (MyPlayerShow)
                     {
-                        MyHover = H;
-                        UpdateTip(H);
-                        Cursor = H.Type == HitType.HeaderEdge ? Cursors.VSplit : Cursors.Default;
-                        Invalidate();
+                        int Over = PlayerHit(e.Location);
+                        if (Over != MyPlayerHover) Invalidate();
+                        MyPlayerHover = Over;
+                        return;
                     }
+                    Hit H = HitTest(e.Location);
+                    if (SameHit(H, MyHover)) return;
+                    MyHover = H;
+                    UpdateTip(H);
+                    Cursor = H.Type == HitType.HeaderEdge ? Cursors.VSplit : Cursors.Default;
+                    Invalidate();
                     break;
                 case DragMode.Slider:
                     SetSlider(e.X, TDImageGroupAction.Run);
                     break;
                 case DragMode.ColumnSize:
                     MyDownHit.Box.Group.ColumnToolArray[MyDownHit.Index].Width = Math.Max(MyButtonSize, MyDragValue + e.X - MyDownPoint.X);
-                    UpdateList();
+                    Invalidate();
                     break;
                 case DragMode.Band:
-                    if (e.Y < 0) ScrollBy(-MyLineHeight);
-                    if (e.Y > ClientSize.Height) ScrollBy(MyLineHeight);
+                    if (MyScrollBar.Visible && (e.Y < 0 || e.Y > ClientSize.Height)) MyScrollBar.Value = Math.Max(0, Math.Min(MyDocHeight - ClientSize.Height, MyScroll + (e.Y < 0 ? -MyLineHeight : MyLineHeight)));
                     Point Doc = new Point(e.X, e.Y + MyScroll);
                     MyBand = Rectangle.FromLTRB(Math.Min(Doc.X, MyBandStart.X), Math.Min(Doc.Y, MyBandStart.Y), Math.Max(Doc.X, MyBandStart.X), Math.Max(Doc.Y, MyBandStart.Y));
                     SelectBand();
-                    if (MultiSelectEvent != null) MultiSelectEvent(TDImageGroupAction.Run, MySelectList.Count);
+                    MultiSelectEvent?.Invoke(TDImageGroupAction.Run, MySelectList.Count);
                     Invalidate();
                     break;
                 case DragMode.Pan:
-                    if (PlayerLocationEvent != null) PlayerLocationEvent(TDImageGroupAction.Run, ViewPoint(e.Location));
+                    PlayerLocationEvent?.Invoke(TDImageGroupAction.Run, ViewPoint(e.Location));
                     break;
                 case DragMode.Seek:
                     SetSeek(e.X, TDImageGroupAction.Run);
@@ -1074,18 +938,16 @@ namespace TDDrawUser
             base.OnMouseUp(e);
             DragMode Mode = MyDrag;
             MyDrag = DragMode.None;
-            Hit Down = MyDownHit;
             switch (Mode)
             {
                 case DragMode.Slider:
                     SetSlider(e.X, TDImageGroupAction.End);
                     break;
                 case DragMode.Band:
-                    MyBandBase = null;
-                    if (MultiSelectEvent != null) MultiSelectEvent(TDImageGroupAction.End, MySelectList.Count);
+                    MultiSelectEvent?.Invoke(TDImageGroupAction.End, MySelectList.Count);
                     break;
                 case DragMode.Pan:
-                    if (PlayerLocationEvent != null) PlayerLocationEvent(TDImageGroupAction.End, ViewPoint(e.Location));
+                    PlayerLocationEvent?.Invoke(TDImageGroupAction.End, ViewPoint(e.Location));
                     break;
                 case DragMode.Seek:
                     SetSeek(e.X, TDImageGroupAction.End);
@@ -1094,7 +956,7 @@ namespace TDDrawUser
                     SetVolume(e.X, TDImageGroupAction.End);
                     break;
                 case DragMode.Click:
-                    ClickUp(Down, HitTest(e.Location));
+                    ClickUp(MyDownHit, HitTest(e.Location));
                     break;
             }
             Invalidate();
@@ -1104,10 +966,8 @@ namespace TDDrawUser
         {
             base.OnMouseDoubleClick(e);
             MyEditTimer.Stop();
-            MyEditPending = null;
-            if (MyPlayerShow || e.Button != MouseButtons.Left) return;
             Hit H = HitTest(e.Location);
-            if (H.Type != HitType.Row) return;
+            if (H.Type != HitType.Row || e.Button != MouseButtons.Left) return;
             RaiseItem(OpenItemEvent, true, H);
             RaiseItem(OpenItemEvent, false, H);
         }
@@ -1115,49 +975,37 @@ namespace TDDrawUser
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
-            Hit H = MyPlayerShow ? null : HitTest(e.Location);
-            if (MyPlayerShow ? PlayerViewRect().Contains(e.Location) : H.Type == HitType.PreviewView)
-            {
-                if (PlayerZoomEvent != null) PlayerZoomEvent(e.Delta < 0, ViewPoint(e.Location));
-                return;
-            }
-            if (!MyPlayerShow) ScrollBy(-e.Delta / 120 * MyLineHeight * 3);
+            if (MyPlayerShow ? PlayerViewRect().Contains(e.Location) : HitTest(e.Location).Type == HitType.PreviewView) PlayerZoomEvent?.Invoke(e.Delta < 0, ViewPoint(e.Location));
+            else if (MyScrollBar.Visible) MyScrollBar.Value = Math.Max(0, Math.Min(MyDocHeight - ClientSize.Height, MyScroll - e.Delta / 120 * MyLineHeight * 3));
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
             MyHover = null;
-            MyPlayerHover = null;
+            MyPlayerHover = -1;
             Invalidate();
         }
 
+        /// <summary>Escape closes the player or the preview; with one row selected Enter opens the player, F2 renames.</summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.KeyCode == Keys.Escape)
-            {
-                if (MyPlayerShow) ClosePlayer();
-                else ClosePreview(true);
-                return;
-            }
+            if (e.KeyCode == Keys.Escape && MyPlayerShow) ClosePlayer();
+            else if (e.KeyCode == Keys.Escape) ClosePreview();
             if (MyPlayerShow || MySelectList.Count != 1) return;
             TDImageGroupRowItem Row = MySelectList[0];
-            foreach (GroupBox Box in MyBoxList)
-            {
-                if (!Box.Group.ItemList.Contains(Row)) continue;
-                if (e.KeyCode == Keys.Enter) OpenPlayer(false, Box.Group, Row);
-                if (e.KeyCode == Keys.F2 && Box.Group.Expanded) BeginEdit(Box.Group, Box.Group.ItemList.IndexOf(Row), EditTextIndex(Box.Group));
-                return;
-            }
+            GroupBox Box = MyBoxList.Find(delegate (GroupBox B) { return B.Group.ItemList.Contains(Row); });
+            if (Box == null) return;
+            if (e.KeyCode == Keys.Enter) OpenPlayer(false, Box.Group, Row);
+            if (e.KeyCode == Keys.F2 && Box.Group.Expanded) BeginEdit(Box.Group, Box.Group.ItemList.IndexOf(Row), EditTextIndex(Box.Group));
         }
 
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            Relayout();
+            UpdateList();
             if (MyPlayerShow) RaisePlayerResize();
-            Invalidate();
         }
 
         protected override void OnDragEnter(DragEventArgs e)
@@ -1183,75 +1031,36 @@ namespace TDDrawUser
 
         private void RaiseDrag(DragHandler Handler, DragEventArgs e)
         {
-            if (Handler == null) return;
             Hit H = HitTest(PointToClient(new Point(e.X, e.Y)));
-            bool IsRow = H.Box != null && H.Index >= 0 && H.Type >= HitType.Row;
-            Handler(H.Box == null ? -1 : H.Box.Index, H.Box == null ? null : H.Box.Group, IsRow ? H.Index : -1, IsRow ? H.Box.Group.ItemList[H.Index] : null, e);
+            TDImageGroupRowItem Row = H.Type >= HitType.Row ? RowOf(H) : null;
+            Handler?.Invoke(H.Box == null ? -1 : H.Box.Index, H.Box == null ? null : H.Box.Group, Row == null ? -1 : H.Index, Row, e);
         }
 
         private void RaiseItem(ItemHandler Handler, bool Down, Hit H)
         {
             TDImageGroupRowItem Row = RowOf(H);
-            if (Handler != null && Row != null) Handler(Down, H.Box.Index, H.Box.Group, H.Index, Row);
+            if (Row != null) Handler?.Invoke(Down, H.Box.Index, H.Box.Group, H.Index, Row);
         }
 
-        /// <summary>The row of a hit, or null when the list has changed under it.</summary>
-        private static TDImageGroupRowItem RowOf(Hit H)
-        {
-            return H == null || H.Box == null || H.Index < 0 || H.Index >= H.Box.Group.ItemList.Count ? null : H.Box.Group.ItemList[H.Index];
-        }
-
-        private void ScrollBy(int Delta)
-        {
-            if (!MyScrollBar.Visible) return;
-            MyScrollBar.Value = Math.Max(0, Math.Min(MyDocHeight - ClientSize.Height, MyScroll + Delta));
-        }
-
+        /// <summary>The tip of a tool, or the full name and info lines of a row.</summary>
         private void UpdateTip(Hit H)
         {
             string Tip = null;
+            TDImageGroupRowItem Row = H.Type >= HitType.Row ? RowOf(H) : null;
             if (H.Type == HitType.Tool) Tip = GetToolArray(H.Box.Group)[H.Index].TipText;
-            else if (H.Type >= HitType.Row && H.Index >= 0)
+            for (int i = 3; Row != null && i < Row.TextArray.Length; i++)
             {
-                TDImageGroupTextItem[] Texts = H.Box.Group.ItemList[H.Index].TextArray;
-                for (int i = 3; Texts != null && i < Texts.Length; i++)
-                {
-                    if (Texts[i] != null && !string.IsNullOrEmpty(Texts[i].Text)) Tip = Tip == null ? Texts[i].Text : Tip + "\n" + Texts[i].Text;
-                }
+                string Text = RowText(Row, i);
+                if (!string.IsNullOrEmpty(Text)) Tip = Tip == null ? Text : Tip + "\n" + Text;
             }
             if (Tip != TipText) TipText = Tip;
-        }
-
-        /// <summary>A point relative to the picture area of the player or preview.</summary>
-        private Point ViewPoint(Point Client)
-        {
-            Rectangle View = PreviewViewRect();
-            return new Point(Client.X - View.X, Client.Y - View.Y);
-        }
-
-        /// <summary>The picture area in client coordinates: the large player, or the preview box.</summary>
-        private Rectangle PreviewViewRect()
-        {
-            if (MyPlayerShow || MyPreviewRow == null) return PlayerViewRect();
-            GroupBox Box = FindBox(MyPreviewGroup);
-            int Row = MyPreviewGroup.ItemList.IndexOf(MyPreviewRow);
-            if (Box == null || Row < 0 || Box.PerLine == 0) return Rectangle.Empty;
-            Rectangle Image = ImageBoxRect(Box, RowRect(Box, Row));
-            Image.Offset(0, -MyScroll);
-            return Image;
         }
         #endregion
 
         #region Selection, tools, sorting
-        private void ClearSelection()
-        {
-            foreach (TDImageGroupRowItem Row in MySelectList) Row.Selected = false;
-            MySelectList.Clear();
-        }
-
         private void RowDown(Hit H)
         {
-            TDImageGroupRowItem Row = H.Box.Group.ItemList[H.Index];
+            TDImageGroupRowItem Row = RowOf(H);
             Keys Modifiers = ModifierKeys;
             MyWasSingleSelected = Row.Selected && MySelectList.Count == 1 && Modifiers == Keys.None;
             if ((Modifiers & Keys.Shift) != 0 && MyAnchorRow != null)
@@ -1260,8 +1069,7 @@ namespace TDDrawUser
                 bool Inside = false;
                 foreach (GroupBox Box in MyBoxList)
                 {
-                    if (!Box.Group.Expanded) continue;
-                    foreach (TDImageGroupRowItem Item in Box.Group.ItemList)
+                    foreach (TDImageGroupRowItem Item in Box.Group.Expanded ? Box.Group.ItemList : new List<TDImageGroupRowItem>())
                     {
                         bool Edge = Item == Row || Item == MyAnchorRow;
                         if (Edge && Row != MyAnchorRow) Inside = !Inside;
@@ -1278,54 +1086,56 @@ namespace TDDrawUser
             }
             else
             {
-                if (!Row.Selected)
-                {
-                    ClearSelection();
-                    Row.Selected = true;
-                    MySelectList.Add(Row);
-                }
+                if (!Row.Selected) SelectOnly(Row);
                 MyAnchorRow = Row;
             }
             MyDrag = DragMode.Click;
-            if (SingleSelectEvent != null) SingleSelectEvent(true, H.Box.Index, H.Box.Group, H.Index, Row, MySelectList.Count);
+            SingleSelectEvent?.Invoke(true, H.Box.Index, H.Box.Group, H.Index, Row, MySelectList.Count);
+        }
+
+        private void ClearSelection()
+        {
+            foreach (TDImageGroupRowItem Row in MySelectList) Row.Selected = false;
+            MySelectList.Clear();
+        }
+
+        private void SelectOnly(TDImageGroupRowItem Row)
+        {
+            ClearSelection();
+            Row.Selected = true;
+            MySelectList.Add(Row);
         }
 
         private void ClickUp(Hit Down, Hit Up)
         {
             TDImageGroupItem Group = Down.Box == null ? null : Down.Box.Group;
+            TDImageGroupRowItem Row = RowOf(Down);
             switch (Down.Type)
             {
                 case HitType.Tool:
+                    // The toggles flip their flag before the handler updates the tip.
                     TDImageGroupToolItem Tool = GetToolArray(Group)[Down.Index];
                     if (Tool.Action == TDImageGroupToolAction.Opend) Group.UsePreview = !Group.UsePreview;
                     if (Tool.Action == TDImageGroupToolAction.Closed) Group.UseOpen = !Group.UseOpen;
                     if (Tool.Action == TDImageGroupToolAction.Pressed) Group.UseTitle = !Group.UseTitle;
-                    if (ToolButtonEvent != null) ToolButtonEvent(false, Down.Box.Index, Group, Down.Index, Tool);
+                    ToolButtonEvent?.Invoke(false, Down.Box.Index, Group, Down.Index, Tool);
                     UpdateList();
                     break;
                 case HitType.Header:
-                    if (SameHit(Down, Up) && Group.ColumnToolArray[Down.Index].Sortable) Sort(Down.Box, Down.Index);
+                    if (SameHit(Down, Up) && Group.ColumnToolArray[Down.Index].Sortable) Sort(Group, Down.Index);
                     break;
                 case HitType.RowClick:
                 case HitType.RowOpen:
                     RaiseItem(ClickItemEvent, false, Down);
                     break;
                 case HitType.Row:
-                    TDImageGroupRowItem Row = RowOf(Down);
                     if (Row == null) return;
-                    if (ModifierKeys == Keys.None && MySelectList.Count > 1 && Row.Selected)
-                    {
-                        ClearSelection();
-                        Row.Selected = true;
-                        MySelectList.Add(Row);
-                    }
-                    if (SingleSelectEvent != null) SingleSelectEvent(false, Down.Box.Index, Group, Down.Index, Row, MySelectList.Count);
-                    if (MyWasSingleSelected && Down.TextIndex >= 0 && SameHit(Down, Up))
-                    {
-                        MyEditPending = Down;
-                        MyEditPendingRow = Row;
-                        MyEditTimer.Start();
-                    }
+                    if (ModifierKeys == Keys.None && MySelectList.Count > 1 && Row.Selected) SelectOnly(Row);
+                    SingleSelectEvent?.Invoke(false, Down.Box.Index, Group, Down.Index, Row, MySelectList.Count);
+                    if (!MyWasSingleSelected || Down.TextIndex < 0 || !SameHit(Down, Up)) return;
+                    MyEditPending = Down;
+                    MyEditPendingRow = Row;
+                    MyEditTimer.Start();
                     break;
             }
         }
@@ -1339,7 +1149,7 @@ namespace TDDrawUser
                 for (int i = 0; i < Box.Group.ItemList.Count; i++)
                 {
                     TDImageGroupRowItem Row = Box.Group.ItemList[i];
-                    Row.Selected = MyBandBase.Contains(Row) || (Shown && RowRect(Box, i).IntersectsWith(MyBand));
+                    Row.Selected = MyBandBase.Contains(Row) || Shown && RowRect(Box, i).IntersectsWith(MyBand);
                     if (Row.Selected) MySelectList.Add(Row);
                 }
             }
@@ -1349,86 +1159,63 @@ namespace TDDrawUser
         private void DragRows()
         {
             MyDrag = DragMode.None;
-            Hit Down = MyDownHit;
-            TDImageGroupRowItem Row = RowOf(Down);
+            TDImageGroupRowItem Row = RowOf(MyDownHit);
             if (Row == null || !Row.Selected || MoveEvent == null) return;
             List<TDImageGroupRowItem> Rows = new List<TDImageGroupRowItem>(MySelectList);
-            MoveEvent(TDImageGroupAction.Begin, Down.Index, Rows);
-            MoveEvent(TDImageGroupAction.Run, Down.Index, Rows);
-            MoveEvent(TDImageGroupAction.End, Down.Index, Rows);
+            MoveEvent(TDImageGroupAction.Begin, MyDownHit.Index, Rows);
+            MoveEvent(TDImageGroupAction.Run, MyDownHit.Index, Rows);
+            MoveEvent(TDImageGroupAction.End, MyDownHit.Index, Rows);
             Capture = false;
             UpdateMouseGroup();
         }
 
-        private void Sort(GroupBox Box, int ColumnIndex)
+        /// <summary>Sorts by a column: the same column again turns the order round.</summary>
+        private void Sort(TDImageGroupItem Group, int ColumnIndex)
         {
-            TDImageGroupItem Group = Box.Group;
             TDImageGroupColumnItem Column = Group.ColumnToolArray[ColumnIndex];
-            if (Group.ColumnToolSortIndex == ColumnIndex) Column.Unsort = !Column.Unsort;
-            else
-            {
-                Group.ColumnToolSortIndex = ColumnIndex;
-                Column.Unsort = false;
-            }
+            Column.Unsort = Group.ColumnToolSortIndex == ColumnIndex && !Column.Unsort;
+            Group.ColumnToolSortIndex = ColumnIndex;
             bool UserSort = false;
-            if (SortEvent != null) SortEvent(ref UserSort, ColumnIndex, Group.ItemList);
-            if (!UserSort)
-            {
-                int Index = Column.ItemTextIndex;
-                Group.ItemList.Sort(delegate (TDImageGroupRowItem A, TDImageGroupRowItem B) { return string.Compare(RowText(A, Index), RowText(B, Index), StringComparison.CurrentCultureIgnoreCase); });
-            }
+            SortEvent?.Invoke(ref UserSort, ColumnIndex, Group.ItemList);
+            if (!UserSort) Group.ItemList.Sort(delegate (TDImageGroupRowItem A, TDImageGroupRowItem B) { return string.Compare(RowText(A, Column.ItemTextIndex), RowText(B, Column.ItemTextIndex), StringComparison.CurrentCultureIgnoreCase); });
             if (Column.Unsort) Group.ItemList.Reverse();
             UpdateList();
         }
 
         private static string RowText(TDImageGroupRowItem Row, int Index)
         {
-            if (Row.TextArray == null || Index < 0 || Index >= Row.TextArray.Length || Row.TextArray[Index] == null) return null;
-            return Row.TextArray[Index].Text;
+            return Index < 0 || Index >= Row.TextArray.Length || Row.TextArray[Index] == null ? null : Row.TextArray[Index].Text;
         }
 
         private void ToolDown(Hit H)
         {
             TDImageGroupToolItem Tool = GetToolArray(H.Box.Group)[H.Index];
             if (!Tool.Enabled) return;
-            if (Tool.Type == TDImageGroupToolType.ScrollBar)
+            if (Tool.Type == TDImageGroupToolType.Button)
             {
-                if (ToolSliderEvent != null) ToolSliderEvent(TDImageGroupAction.Begin, H.Box.Index, H.Box.Group, H.Index, Tool);
-                MyDrag = DragMode.Slider;
-                SetSlider(MyDownPoint.X, TDImageGroupAction.Run);
+                MyDrag = DragMode.Click;
+                ToolButtonEvent?.Invoke(true, H.Box.Index, H.Box.Group, H.Index, Tool);
                 return;
             }
-            MyDrag = DragMode.Click;
-            if (ToolButtonEvent != null) ToolButtonEvent(true, H.Box.Index, H.Box.Group, H.Index, Tool);
+            ToolSliderEvent?.Invoke(TDImageGroupAction.Begin, H.Box.Index, H.Box.Group, H.Index, Tool);
+            MyDrag = DragMode.Slider;
+            SetSlider(MyDownPoint.X, TDImageGroupAction.Run);
         }
 
-        /// <summary>Moves a slider to x; the size slider writes its value into the group's picture sizes first.</summary>
+        /// <summary>Moves a slider; the size slider writes its value into the group's picture sizes before the event.</summary>
         private void SetSlider(int X, TDImageGroupAction Action)
         {
-            Hit H = MyDownHit;
-            TDImageGroupItem Group = H.Box.Group;
-            TDImageGroupToolItem Tool = GetToolArray(Group)[H.Index];
-            Rectangle Track = SliderTrack(ToolRects(H.Box)[H.Index], Tool);
-            int Range = Math.Max(0, Tool.MaxValue - Tool.MinValue);
-            int Value = Tool.MinValue + (int)Math.Round((double)(X - Track.X) * Range / Track.Width);
+            TDImageGroupItem Group = MyDownHit.Box.Group;
+            TDImageGroupToolItem Tool = GetToolArray(Group)[MyDownHit.Index];
+            Rectangle Track = SliderTrack(ToolRects(MyDownHit.Box)[MyDownHit.Index], Tool);
+            int Value = Tool.MinValue + (int)Math.Round((double)(X - Track.X) * (Tool.MaxValue - Tool.MinValue) / Track.Width);
             Value = Math.Max(Tool.MinValue, Math.Min(Tool.MaxValue, Value));
-            bool Changed = Value != Tool.Value;
+            if (Value == Tool.Value && Action != TDImageGroupAction.End) return;
             Tool.Value = Value;
-            if (Tool.Action == TDImageGroupToolAction.ScrollBar)
-            {
-                Group.ImageWidth = Group.ImageHeight = Value;
-                Group.ListImageWidth = Group.ListImageHeight = Value;
-                Group.ThumbnailImageWidth = Group.ThumbnailImageHeight = Value;
-            }
-            else
-            {
-                Group.ThumbnailImageCountX = Group.ThumbnailImageCountY = Value;
-            }
-            if (Changed || Action == TDImageGroupAction.End)
-            {
-                if (ToolSliderEvent != null) ToolSliderEvent(Action, H.Box.Index, Group, H.Index, Tool);
-                UpdateList();
-            }
+            if (Tool.Action == TDImageGroupToolAction.ScrollBar) Group.ImageWidth = Group.ImageHeight = Group.ListImageWidth = Group.ListImageHeight = Group.ThumbnailImageWidth = Group.ThumbnailImageHeight = Value;
+            else Group.ThumbnailImageCountX = Group.ThumbnailImageCountY = Value;
+            ToolSliderEvent?.Invoke(Action, MyDownHit.Box.Index, Group, MyDownHit.Index, Tool);
+            UpdateList();
         }
         #endregion
 
@@ -1436,34 +1223,28 @@ namespace TDDrawUser
         private int EditTextIndex(TDImageGroupItem Group)
         {
             if (Group.Type == TDImageGroupType.List) return Group.ListTextIndex;
-            if (Group.Type == TDImageGroupType.Thumbnail) return Group.UseTitle ? Group.ThumbnailTextIndex : -1;
-            if (Group.ColumnToolArray == null) return -1;
-            foreach (TDImageGroupColumnItem Column in Group.ColumnToolArray)
-            {
-                if (Column.ItemTextIndex >= 0) return Column.ItemTextIndex;
-            }
-            return -1;
+            if (Group.Type == TDImageGroupType.Thumbnail) return Group.ThumbnailTextIndex;
+            TDImageGroupColumnItem Column = Array.Find(Group.ColumnToolArray ?? new TDImageGroupColumnItem[0], delegate (TDImageGroupColumnItem C) { return C.ItemTextIndex >= 0; });
+            return Column == null ? -1 : Column.ItemTextIndex;
         }
 
         private void BeginEdit(TDImageGroupItem Group, int RowIndex, int TextIndex)
         {
             EndEdit(true);
             TDImageGroupRowItem Row = Group.ItemList[RowIndex];
-            TDImageGroupTextItem Text = RowText(Row, TextIndex) == null ? null : Row.TextArray[TextIndex];
-            if (Text == null || !Text.Editable || EditItemEvent == null) return;
+            if (RowText(Row, TextIndex) == null || !Row.TextArray[TextIndex].Editable || TextRect(FindBox(Group), RowIndex, TextIndex).IsEmpty) return;
             TDValueArgs Args = new TDValueArgs();
             bool Error = false;
-            EditItemEvent(TDImageGroupAction.Begin, Args, ref Error, MyGroupList.IndexOf(Group), Group, RowIndex, Row, TextIndex, Text);
+            EditItemEvent?.Invoke(TDImageGroupAction.Begin, Args, ref Error, MyGroupList.IndexOf(Group), Group, RowIndex, Row, TextIndex, Row.TextArray[TextIndex]);
             if (Error || Args.Text == null) return;
-            MyEditArgs = Args;
-            MyEditGroup = Group;
-            MyEditRow = Row;
-            MyEditTextIndex = TextIndex;
-            MyEditError = false;
             MyEditor.Font = Font;
             MyEditor.MaxLength = Args.MaxLength > 0 ? Args.MaxLength : 32767;
             MyEditor.Text = Args.Text;
             MyEditor.BackColor = Color.White;
+            MyEditArgs = Args;
+            MyEditGroup = Group;
+            MyEditRow = Row;
+            MyEditTextIndex = TextIndex;
             MyEditError = false;
             PlaceEditor();
             MyEditor.Visible = true;
@@ -1482,25 +1263,21 @@ namespace TDDrawUser
                 return;
             }
             Rectangle Rect = TextRect(Box, Row, MyEditTextIndex);
-            Rect.Offset(0, -MyScroll);
-            MyEditor.SetBounds(Rect.X, Rect.Y + (Rect.Height - MyEditor.Height) / 2, Math.Max(Rect.Width, TDGlobalSetting.ZoomInt32(80)), MyEditor.Height);
+            MyEditor.SetBounds(Rect.X, Rect.Y - MyScroll + (Rect.Height - MyEditor.Height) / 2, Math.Max(Rect.Width, TDGlobalSetting.ZoomInt32(80)), MyEditor.Height);
         }
 
-        /// <summary>Ends the rename; a commit of a changed text without error raises End.</summary>
+        /// <summary>Ends the rename; a changed text without error raises End.</summary>
         private void EndEdit(bool Commit)
         {
             if (MyEditRow == null) return;
             TDImageGroupItem Group = MyEditGroup;
             TDImageGroupRowItem Row = MyEditRow;
             string Text = MyEditor.Text;
-            Commit = Commit && !MyEditError && Text != MyEditArgs.Text;
+            bool Error = false;
             MyEditRow = null;
-            MyEditGroup = null;
             MyEditor.Visible = false;
             if (!MyPlayerShow) Focus();
-            if (!Commit || EditItemEvent == null) return;
-            bool Error = false;
-            EditItemEvent(TDImageGroupAction.End, Text, ref Error, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row, MyEditTextIndex, Row.TextArray[MyEditTextIndex]);
+            if (Commit && !MyEditError && Text != MyEditArgs.Text) EditItemEvent?.Invoke(TDImageGroupAction.End, Text, ref Error, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row, MyEditTextIndex, Row.TextArray[MyEditTextIndex]);
             Invalidate();
         }
 
@@ -1508,9 +1285,8 @@ namespace TDDrawUser
         {
             if (MyEditRow == null) return;
             string Text = MyEditor.Text;
-            bool Error = Text.Length == 0 && !MyEditArgs.AllowEmpty;
-            if (MyEditArgs.ForbiddenChars != null && Text.IndexOfAny(MyEditArgs.ForbiddenChars.ToCharArray()) >= 0) Error = true;
-            if (EditItemEvent != null) EditItemEvent(TDImageGroupAction.Run, Text, ref Error, MyGroupList.IndexOf(MyEditGroup), MyEditGroup, MyEditGroup.ItemList.IndexOf(MyEditRow), MyEditRow, MyEditTextIndex, MyEditRow.TextArray[MyEditTextIndex]);
+            bool Error = Text.Length == 0 && !MyEditArgs.AllowEmpty || MyEditArgs.ForbiddenChars != null && Text.IndexOfAny(MyEditArgs.ForbiddenChars.ToCharArray()) >= 0;
+            EditItemEvent?.Invoke(TDImageGroupAction.Run, Text, ref Error, MyGroupList.IndexOf(MyEditGroup), MyEditGroup, MyEditGroup.ItemList.IndexOf(MyEditRow), MyEditRow, MyEditTextIndex, MyEditRow.TextArray[MyEditTextIndex]);
             MyEditError = Error;
             MyEditor.BackColor = Error ? Color.FromArgb(255, 210, 210) : Color.White;
         }
@@ -1524,23 +1300,21 @@ namespace TDDrawUser
 
         private void Editor_KeyPress(object Sender, KeyPressEventArgs e)
         {
-            if (MyEditArgs != null && MyEditArgs.ForbiddenChars != null && MyEditArgs.ForbiddenChars.IndexOf(e.KeyChar) >= 0) e.Handled = true;
+            e.Handled = MyEditArgs.ForbiddenChars != null && MyEditArgs.ForbiddenChars.IndexOf(e.KeyChar) >= 0;
         }
         #endregion
 
         #region Preview and player
         private void OpenPreview(Hit H)
         {
-            ClosePreview(true);
-            TDImageGroupRowItem Row = H.Box.Group.ItemList[H.Index];
+            ClosePreview();
             MyPreviewGroup = H.Box.Group;
-            MyPreviewRow = Row;
+            MyPreviewRow = RowOf(H);
             PlayerTextTitle = null;
-            if (PreviewEvent != null) PreviewEvent(false, H.Box.Index, H.Box.Group, H.Index, Row, ImageBoxRect(H.Box, RowRect(H.Box, H.Index)).Size);
-            Invalidate();
+            PreviewEvent?.Invoke(false, H.Box.Index, H.Box.Group, H.Index, MyPreviewRow, ImageRect(H.Box, H.Index).Size);
         }
 
-        private void ClosePreview(bool Raise)
+        private void ClosePreview()
         {
             if (MyPreviewRow == null) return;
             TDImageGroupItem Group = MyPreviewGroup;
@@ -1548,31 +1322,24 @@ namespace TDDrawUser
             MyPreviewRow = null;
             MyPreviewGroup = null;
             PlayerImage = null;
-            if (Raise && PreviewEvent != null) PreviewEvent(true, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row, Size.Empty);
+            PreviewEvent?.Invoke(true, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row, Size.Empty);
             Invalidate();
         }
 
-        /// <summary>Opens the large player on a row; from the preview the running play goes on at the player's size.</summary>
+        /// <summary>Opens the large player on a row; from the preview, the running play goes on at the player's size.</summary>
         private void OpenPlayer(bool FromPreview, TDImageGroupItem Group, TDImageGroupRowItem Row)
         {
-            EndEdit(false);
-            if (FromPreview)
-            {
-                MyPreviewRow = null;
-                MyPreviewGroup = null;
-            }
+            if (FromPreview) MyPreviewRow = null;
             else
             {
-                ClosePreview(true);
+                ClosePreview();
                 PlayerTextTitle = null;
             }
             MyPlayerGroup = Group;
             MyPlayerRow = Row;
-            MyHover = null;
             PlayerShow = true;
-            if (PlayerEvent != null) PlayerEvent(FromPreview, false, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row);
+            PlayerEvent?.Invoke(FromPreview, false, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row);
             if (FromPreview) RaisePlayerResize();
-            Invalidate();
         }
 
         private void ClosePlayer()
@@ -1580,31 +1347,26 @@ namespace TDDrawUser
             TDImageGroupItem Group = MyPlayerGroup;
             TDImageGroupRowItem Row = MyPlayerRow;
             MyPlayerRow = null;
-            MyPlayerGroup = null;
-            MyPlayerHover = null;
             PlayerUseThumbnail = false;
             PlayerShow = false;
-            if (PlayerEvent != null && Group != null) PlayerEvent(false, true, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row);
+            PlayerEvent?.Invoke(false, true, MyGroupList.IndexOf(Group), Group, Group.ItemList.IndexOf(Row), Row);
             UpdateMouseGroup();
         }
 
         private void RaisePlayerResize()
         {
-            if (PlayerResizeEvent == null || MyPlayerGroup == null) return;
-            PlayerResizeEvent(MyGroupList.IndexOf(MyPlayerGroup), MyPlayerGroup, MyPlayerGroup.ItemList.IndexOf(MyPlayerRow), MyPlayerRow, ControlSize);
+            if (MyPlayerRow != null) PlayerResizeEvent?.Invoke(MyGroupList.IndexOf(MyPlayerGroup), MyPlayerGroup, MyPlayerGroup.ItemList.IndexOf(MyPlayerRow), MyPlayerRow, ControlSize);
         }
 
         private void RaiseButton(TDImageGroupHoverType Type, object Value)
         {
-            if (PlayerButtonEvent == null) return;
-            PlayerButtonEvent(true, Type, Value);
-            PlayerButtonEvent(false, Type, Value);
+            PlayerButtonEvent?.Invoke(true, Type, Value);
+            PlayerButtonEvent?.Invoke(false, Type, Value);
         }
 
         private TDImageGroupRowItem PlayerNeighbour(int Step)
         {
-            if (MyPlayerGroup == null) return null;
-            int Index = MyPlayerGroup.ItemList.IndexOf(MyPlayerRow) + Step;
+            int Index = MyPlayerRow == null ? -1 : MyPlayerGroup.ItemList.IndexOf(MyPlayerRow) + Step;
             return Index >= 0 && Index < MyPlayerGroup.ItemList.Count ? MyPlayerGroup.ItemList[Index] : null;
         }
 
@@ -1623,53 +1385,46 @@ namespace TDDrawUser
             }
         }
 
-        /// <summary>Which background index the current view uses.</summary>
+        /// <summary>The background index of the current view; Toggle 1 flips it.</summary>
         private int PlayerColorIndex(int Toggle)
         {
             if (PlayerUseThumbnail && PlayerItem != null) return PlayerFramesColorIndex ^= Toggle;
-            switch (PlayerMode)
-            {
-                case TDImageGroupPlayerMode.Audio:
-                case TDImageGroupPlayerMode.PictureAudio: return PlayerAudioColorIndex ^= Toggle;
-                case TDImageGroupPlayerMode.Video: return PlayerVideoColorIndex ^= Toggle;
-                default: return PlayerImageColorIndex ^= Toggle;
-            }
+            if (PlayerMode == TDImageGroupPlayerMode.Audio || PlayerMode == TDImageGroupPlayerMode.PictureAudio) return PlayerAudioColorIndex ^= Toggle;
+            if (PlayerMode == TDImageGroupPlayerMode.Video) return PlayerVideoColorIndex ^= Toggle;
+            return PlayerImageColorIndex ^= Toggle;
         }
 
         private void PlayerMouseDown(Point P)
         {
-            foreach (KeyValuePair<PlayerButton, Rectangle> Pair in PlayerButtons())
-            {
-                if (MyPlayerHide || !Pair.Value.Contains(P)) continue;
-                if (PlayerButtonEnabled(Pair.Key)) PlayerButtonDown(Pair.Key, P.X);
-                Invalidate();
-                return;
-            }
+            int Button = PlayerHit(P);
+            if (Button >= 0 && PlayerButtonEnabled((PlayerButton)Button)) PlayerButtonDown((PlayerButton)Button, P.X);
             Rectangle View = PlayerViewRect();
-            if (!View.Contains(P)) return;
             TDImageGroupPlayerItem Strip = PlayerItem;
-            if (PlayerUseThumbnail && Strip != null && Strip.Image != null)
+            if (Button >= 0 || !View.Contains(P))
             {
-                Rectangle R = FitRect(Strip.Image.Size, View, false);
-                if (!R.Contains(P)) return;
-                int Cell = (P.Y - R.Y) * Strip.CountY / R.Height * Strip.CountX + (P.X - R.X) * Strip.CountX / R.Width;
-                long Position = Strip.PositionArray[Math.Min(Cell, Strip.PositionArray.Length - 1)];
-                PlayerUseThumbnail = false;
-                if (PlayerPositionEvent != null)
-                {
-                    PlayerPositionEvent(TDImageGroupAction.Begin, Position);
-                    PlayerPositionEvent(TDImageGroupAction.Run, Position);
-                    PlayerPositionEvent(TDImageGroupAction.End, Position);
-                }
                 Invalidate();
                 return;
             }
-            MyDrag = DragMode.Pan;
-            if (PlayerLocationEvent != null) PlayerLocationEvent(TDImageGroupAction.Begin, ViewPoint(P));
+            if (!PlayerUseThumbnail || Strip == null || Strip.Image == null)
+            {
+                MyDrag = DragMode.Pan;
+                PlayerLocationEvent?.Invoke(TDImageGroupAction.Begin, ViewPoint(P));
+                return;
+            }
+            // A click on a cell of the frame strip plays from that cell's time.
+            Rectangle R = FitRect(Strip.Image.Size, View, false);
+            if (!R.Contains(P)) return;
+            long Position = Strip.PositionArray[Math.Min(Strip.PositionArray.Length - 1, (P.Y - R.Y) * Strip.CountY / R.Height * Strip.CountX + (P.X - R.X) * Strip.CountX / R.Width)];
+            PlayerUseThumbnail = false;
+            PlayerPositionEvent?.Invoke(TDImageGroupAction.Begin, Position);
+            PlayerPositionEvent?.Invoke(TDImageGroupAction.Run, Position);
+            PlayerPositionEvent?.Invoke(TDImageGroupAction.End, Position);
+            Invalidate();
         }
 
         private void PlayerButtonDown(PlayerButton Button, int X)
         {
+            TDImageGroupPlayerState State = PlayerState;
             switch (Button)
             {
                 case PlayerButton.Close:
@@ -1688,19 +1443,15 @@ namespace TDDrawUser
                     RaiseButton(TDImageGroupHoverType.PlayerSkipForward, Math.Min(PlayerDuration, PlayerPosition + SkipTicks));
                     break;
                 case PlayerButton.Pause:
-                    TDImageGroupPlayerState Value = PlayerState == TDImageGroupPlayerState.Playing ? TDImageGroupPlayerState.Playing : TDImageGroupPlayerState.Paused;
-                    PlayerState = Value == TDImageGroupPlayerState.Playing ? TDImageGroupPlayerState.Paused : TDImageGroupPlayerState.Playing;
+                    // Value Playing asks for a pause, Paused for play.
+                    State = State == TDImageGroupPlayerState.Playing ? State : TDImageGroupPlayerState.Paused;
+                    PlayerState = State == TDImageGroupPlayerState.Playing ? TDImageGroupPlayerState.Paused : TDImageGroupPlayerState.Playing;
                     PlayerUseThumbnail = false;
-                    RaiseButton(TDImageGroupHoverType.PlayerStatePause, Value);
+                    RaiseButton(TDImageGroupHoverType.PlayerStatePause, State);
                     break;
                 case PlayerButton.Stop:
-                    TDImageGroupPlayerState State = PlayerState;
                     PlayerState = TDImageGroupPlayerState.Stopped;
                     RaiseButton(TDImageGroupHoverType.PlayerStateClose, State);
-                    break;
-                case PlayerButton.Seek:
-                    MyDrag = DragMode.Seek;
-                    SetSeek(X, TDImageGroupAction.Begin);
                     break;
                 case PlayerButton.Repeat:
                     PlayerRepeat = !PlayerRepeat;
@@ -1723,39 +1474,27 @@ namespace TDDrawUser
                     SetVolume(X, TDImageGroupAction.Begin);
                     RaiseButton(TDImageGroupHoverType.PlayerVolumeValue, PlayerVolume);
                     break;
+                case PlayerButton.Seek:
+                    MyDrag = DragMode.Seek;
+                    SetSeek(X, TDImageGroupAction.Begin);
+                    break;
             }
-        }
-
-        private Rectangle PlayerButtonRect(PlayerButton Button)
-        {
-            foreach (KeyValuePair<PlayerButton, Rectangle> Pair in PlayerButtons())
-            {
-                if (Pair.Key == Button) return Pair.Value;
-            }
-            return Rectangle.Empty;
         }
 
         private void SetSeek(int X, TDImageGroupAction Action)
         {
-            Rectangle Track = PlayerButtonRect(PlayerButton.Seek);
-            double Part = Math.Max(0, Math.Min(1, (double)(X - Track.X) / Track.Width));
-            PlayerPosition = (long)(Part * PlayerDuration);
-            if (PlayerPositionEvent != null) PlayerPositionEvent(Action, PlayerPosition);
+            Rectangle Track = PlayerRects()[(int)PlayerButton.Seek];
+            PlayerPosition = (long)(Math.Max(0, Math.Min(1, (double)(X - Track.X) / Track.Width)) * PlayerDuration);
+            PlayerPositionEvent?.Invoke(Action, PlayerPosition);
             Invalidate();
         }
 
         private void SetVolume(int X, TDImageGroupAction Action)
         {
-            Rectangle Track = PlayerButtonRect(PlayerButton.Volume);
+            Rectangle Track = PlayerRects()[(int)PlayerButton.Volume];
             PlayerVolume = Math.Max(0, Math.Min(1, (double)(X - Track.X) / Track.Width));
-            if (PlayerVolumeEvent != null) PlayerVolumeEvent(Action, PlayerVolume);
+            PlayerVolumeEvent?.Invoke(Action, PlayerVolume);
             Invalidate();
-        }
-
-        private static string TimeText(long Ticks)
-        {
-            TimeSpan Time = new TimeSpan(Math.Max(0, Ticks));
-            return Time.TotalHours >= 1 ? Time.ToString(@"h\:mm\:ss") : Time.ToString(@"m\:ss");
         }
         #endregion
 
@@ -1774,17 +1513,17 @@ namespace TDDrawUser
             G.DrawString(Text, Font, GetBrush(Color), Rect, MyFormat);
         }
 
-        /// <summary>Draws a pixel buffer into Dest; without alpha the alpha bytes are ignored.</summary>
+        /// <summary>Draws a pixel buffer into Dest; without alpha its alpha bytes are ignored.</summary>
         private static void DrawBuffer(Graphics G, TDDrawImage Image, Rectangle Dest, bool Alpha)
         {
-            if (Image == null || Image.Memory == IntPtr.Zero || Image.Width <= 0 || Image.Height <= 0 || Dest.Width <= 0 || Dest.Height <= 0) return;
+            if (Image == null || Image.Memory == IntPtr.Zero || Image.Width <= 0 || Image.Height <= 0) return;
             using (Bitmap Picture = new Bitmap(Image.Width, Image.Height, Image.Width * 4, Alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format32bppRgb, Image.Memory))
             {
                 G.DrawImage(Picture, Dest, 0, 0, Image.Width, Image.Height, GraphicsUnit.Pixel);
             }
         }
 
-        /// <summary>Fits Size into Box keeping its aspect (not enlarged unless Grow), centred.</summary>
+        /// <summary>Size fitted into Box keeping its aspect, centred; enlarged only with Grow.</summary>
         private static Rectangle FitRect(Size Size, Rectangle Box, bool Grow)
         {
             float Scale = Math.Min((float)Box.Width / Math.Max(1, Size.Width), (float)Box.Height / Math.Max(1, Size.Height));
@@ -1793,163 +1532,104 @@ namespace TDDrawUser
             return new Rectangle(Box.X + (Box.Width - w) / 2, Box.Y + (Box.Height - h) / 2, w, h);
         }
 
-        /// <summary>Draws a row picture in its box: its rectangle is scaled with the box it was made for.</summary>
+        /// <summary>A row picture in its box; its rectangle scales with the box it was made for.</summary>
         private static void DrawItemImage(Graphics G, TDImageGroupImageItem Item, Rectangle Box)
         {
             if (Item == null || Item.Image == null) return;
-            Rectangle Rect;
+            Rectangle Rect = FitRect(Item.Image.Size, Box, false);
             if (Item.HasRect)
             {
-                Rectangle Made = FitRect(new Size(Item.Rect.X * 2 + Item.Rect.Width, Item.Rect.Y * 2 + Item.Rect.Height), Box, true);
-                float Scale = (float)Made.Width / (Item.Rect.X * 2 + Item.Rect.Width);
-                Rect = new Rectangle(Made.X + (int)(Item.Rect.X * Scale), Made.Y + (int)(Item.Rect.Y * Scale), Math.Max(1, (int)(Item.Rect.Width * Scale)), Math.Max(1, (int)(Item.Rect.Height * Scale)));
+                Size Made = new Size(Item.Rect.X * 2 + Item.Rect.Width, Item.Rect.Y * 2 + Item.Rect.Height);
+                Rectangle Fit = FitRect(Made, Box, true);
+                float Scale = (float)Fit.Width / Made.Width;
+                Rect = new Rectangle(Fit.X + (int)(Item.Rect.X * Scale), Fit.Y + (int)(Item.Rect.Y * Scale), Math.Max(1, (int)(Item.Rect.Width * Scale)), Math.Max(1, (int)(Item.Rect.Height * Scale)));
             }
-            else Rect = FitRect(Item.Image.Size, Box, false);
-            if (Item.UseShadow)
+            using (SolidBrush Shadow = new SolidBrush(Color.FromArgb(60, 0, 0, 0)))
             {
-                using (SolidBrush Shadow = new SolidBrush(Color.FromArgb(60, 0, 0, 0))) G.FillRectangle(Shadow, Rect.X + 2, Rect.Y + 2, Rect.Width, Rect.Height);
+                if (Item.UseShadow) G.FillRectangle(Shadow, Rect.X + 2, Rect.Y + 2, Rect.Width, Rect.Height);
             }
             DrawBuffer(G, Item.Image, Rect, Item.Mode != TDDrawMode.Copy);
             if (Item.UseBorder) G.DrawRectangle(Pens.Silver, Rect.X, Rect.Y, Rect.Width - 1, Rect.Height - 1);
         }
 
-        /// <summary>A strip icon, or false when the strip has none in that cell.</summary>
+        /// <summary>An icon of the tool strip; false when the strip has none in that cell.</summary>
         private bool DrawStripIcon(Graphics G, int Index, Point Location)
         {
             Size Cell = ToolImageStripRect.Size;
             if (MyToolImageStrip == null || Index < 0 || Cell.Width <= 0 || (Index + 1) * Cell.Width > MyToolImageStrip.Width) return false;
-            if (MyStripEmpty == null) MyStripEmpty = new bool[MyToolImageStrip.Width / Cell.Width];
-            if (!MyStripEmpty[Index])
+            if (MyStripState == null) MyStripState = new sbyte[MyToolImageStrip.Width / Cell.Width];
+            for (int y = 0; MyStripState[Index] == 0; y++)
             {
-                bool Empty = true;
-                unsafe
+                MyStripState[Index] = (sbyte)(y == Math.Min(Cell.Height, MyToolImageStrip.Height) ? -1 : 0);
+                for (int x = Index * Cell.Width; x < (Index + 1) * Cell.Width && MyStripState[Index] == 0; x++)
                 {
-                    uint* Pixel = (uint*)MyToolImageStrip.Memory;
-                    for (int y = 0; y < Math.Min(Cell.Height, MyToolImageStrip.Height) && Empty; y++)
-                    {
-                        for (int x = Index * Cell.Width; x < (Index + 1) * Cell.Width; x++)
-                        {
-                            if ((Pixel[y * MyToolImageStrip.Width + x] >> 24) != 0) Empty = false;
-                        }
-                    }
+                    if (System.Runtime.InteropServices.Marshal.ReadByte(MyToolImageStrip.Memory, (y * MyToolImageStrip.Width + x) * 4 + 3) != 0) MyStripState[Index] = 1;
                 }
-                if (Empty)
-                {
-                    MyStripEmpty[Index] = true;
-                    return false;
-                }
-                TDDrawControl.DrawImage(G, MyToolImageStrip, new Rectangle(Location, Cell), new Rectangle(Index * Cell.Width, 0, Cell.Width, Cell.Height));
-                return true;
             }
-            return false;
+            if (MyStripState[Index] > 0) DrawImage(G, MyToolImageStrip, new Rectangle(Location, Cell), new Rectangle(Index * Cell.Width, 0, Cell.Width, Cell.Height));
+            return MyStripState[Index] > 0;
         }
 
-        /// <summary>A simple vector symbol centred in Rect.</summary>
+        /// <summary>The symbols as polygons on a 10 x 10 grid (x, y pairs), indexed by Glyph; null: a text.</summary>
+        private static readonly int[][][] MyGlyphs =
+        {
+            new[] { new[] { 0, 1, 1, 0, 10, 9, 9, 10 }, new[] { 9, 0, 10, 1, 1, 10, 0, 9 } },
+            new[] { new[] { 0, 0, 2, 0, 2, 10, 0, 10 }, new[] { 10, 0, 3, 5, 10, 10 } },
+            new[] { new[] { 5, 0, 0, 5, 5, 10 }, new[] { 10, 0, 5, 5, 10, 10 } },
+            new[] { new[] { 2, 0, 10, 5, 2, 10 } },
+            new[] { new[] { 1, 1, 9, 1, 9, 9, 1, 9 } },
+            new[] { new[] { 0, 0, 5, 5, 0, 10 }, new[] { 5, 0, 10, 5, 5, 10 } },
+            new[] { new[] { 0, 0, 7, 5, 0, 10 }, new[] { 8, 0, 10, 0, 10, 10, 8, 10 } },
+            new[] { new[] { 0, 2, 7, 2, 7, 0, 10, 3, 7, 6, 7, 4, 0, 4 }, new[] { 10, 6, 3, 6, 3, 4, 0, 7, 3, 10, 3, 8, 10, 8 } },
+            new[] { new[] { 0, 0, 4, 0, 4, 4, 0, 4 }, new[] { 6, 0, 10, 0, 10, 4, 6, 4 }, new[] { 0, 6, 4, 6, 4, 10, 0, 10 }, new[] { 6, 6, 10, 6, 10, 10, 6, 10 } },
+            null,
+            new[] { new[] { 0, 0, 5, 0, 5, 10, 0, 10 }, new[] { 5, 0, 10, 0, 10, 10, 5, 10, 5, 9, 9, 9, 9, 1, 5, 1 } },
+            new[] { new[] { 0, 3, 3, 3, 7, 0, 7, 10, 3, 7, 0, 7 } },
+            new[] { new[] { 1, 0, 4, 0, 4, 10, 1, 10 }, new[] { 6, 0, 9, 0, 9, 10, 6, 10 } },
+            new[] { new[] { 0, 3, 2, 3, 5, 0, 5, 10, 2, 7, 0, 7 }, new[] { 6, 3, 7, 3, 10, 7, 9, 7 }, new[] { 9, 3, 10, 3, 7, 7, 6, 7 } },
+            new[] { new[] { 0, 2, 5, 2, 5, 3, 1, 3, 1, 9, 7, 9, 7, 5, 8, 5, 8, 10, 0, 10 }, new[] { 3, 6, 8, 1, 6, 1, 6, 0, 10, 0, 10, 4, 9, 4, 9, 2, 4, 7 } },
+            new[] { new[] { 0, 0, 4, 0, 4, 1, 1, 1, 1, 4, 0, 4 }, new[] { 10, 0, 10, 4, 9, 4, 9, 1, 6, 1, 6, 0 }, new[] { 0, 10, 0, 6, 1, 6, 1, 9, 4, 9, 4, 10 }, new[] { 10, 10, 6, 10, 6, 9, 9, 9, 9, 6, 10, 6 } },
+            new[] { new[] { 2, 0, 10, 5, 2, 10 } },
+            new[] { new[] { 0, 2, 10, 2, 5, 9 } },
+            new[] { new[] { 0, 8, 10, 8, 5, 1 } },
+            new[] { new[] { 0, 1, 10, 1, 10, 3, 0, 3 }, new[] { 0, 4, 10, 4, 10, 6, 0, 6 }, new[] { 0, 7, 10, 7, 10, 9, 0, 9 } },
+            new[] { new[] { 0, 0, 4, 0, 4, 4, 0, 4 }, new[] { 5, 1, 10, 1, 10, 3, 5, 3 }, new[] { 0, 6, 4, 6, 4, 10, 0, 10 }, new[] { 5, 7, 10, 7, 10, 9, 5, 9 } },
+            new[] { new[] { 0, 1, 10, 1, 10, 2, 0, 2 }, new[] { 0, 5, 10, 5, 10, 6, 0, 6 }, new[] { 0, 8, 10, 8, 10, 9, 0, 9 }, new[] { 6, 0, 8, 0, 8, 3, 6, 3 }, new[] { 2, 4, 4, 4, 4, 7, 2, 7 }, new[] { 5, 7, 7, 7, 7, 10, 5, 10 } },
+            new[] { new[] { 0, 0, 10, 0, 10, 10, 0, 10, 0, 1, 1, 1, 1, 9, 9, 9, 9, 1, 0, 1 }, new[] { 3, 3, 7, 3, 7, 7, 3, 7 } },
+            null,
+            null
+        };
+
+        /// <summary>A symbol of MyGlyphs, or the text of Resize, Quality and Title, centred in Rect.</summary>
         private void DrawGlyph(Graphics G, Glyph Kind, Rectangle Rect, Color Color)
         {
-            float s = Math.Min(Rect.Width, Rect.Height) * 0.5f, x = Rect.X + (Rect.Width - s) / 2, y = Rect.Y + (Rect.Height - s) / 2, m = y + s / 2;
+            float s = Math.Min(Rect.Width, Rect.Height) * 0.05f, x = Rect.X + (Rect.Width - s * 10) / 2, y = Rect.Y + (Rect.Height - s * 10) / 2;
             using (SolidBrush B = new SolidBrush(Color))
-            using (Pen P = new Pen(Color, Math.Max(1.5f, s / 7)))
             {
-                switch (Kind)
+                if (MyGlyphs[(int)Kind] == null)
                 {
-                    case Glyph.Play:
-                    case Glyph.ArrowRight:
-                        G.FillPolygon(B, new[] { new PointF(x + s * 0.15f, y), new PointF(x + s, m), new PointF(x + s * 0.15f, y + s) });
-                        break;
-                    case Glyph.ArrowDown:
-                        G.FillPolygon(B, new[] { new PointF(x, y + s * 0.2f), new PointF(x + s, y + s * 0.2f), new PointF(x + s / 2, y + s * 0.9f) });
-                        break;
-                    case Glyph.ArrowUp:
-                        G.FillPolygon(B, new[] { new PointF(x, y + s * 0.8f), new PointF(x + s, y + s * 0.8f), new PointF(x + s / 2, y + s * 0.1f) });
-                        break;
-                    case Glyph.Pause:
-                        G.FillRectangle(B, x + s * 0.1f, y, s * 0.3f, s);
-                        G.FillRectangle(B, x + s * 0.6f, y, s * 0.3f, s);
-                        break;
-                    case Glyph.Stop:
-                        G.FillRectangle(B, x + s * 0.1f, y + s * 0.1f, s * 0.8f, s * 0.8f);
-                        break;
-                    case Glyph.Close:
-                    case Glyph.Mute:
-                        float c = Kind == Glyph.Mute ? s * 0.5f : 0;
-                        G.DrawLine(P, x + c, y + c, x + s, y + s);
-                        G.DrawLine(P, x + s, y + c, x + c, y + s);
-                        if (Kind == Glyph.Mute) DrawGlyph(G, Glyph.Speaker, new Rectangle(Rect.X - Rect.Width / 5, Rect.Y, Rect.Width, Rect.Height), Color);
-                        break;
-                    case Glyph.Previous:
-                    case Glyph.SkipBackward:
-                        G.FillPolygon(B, new[] { new PointF(x + s / 2, y), new PointF(x, m), new PointF(x + s / 2, y + s) });
-                        if (Kind == Glyph.Previous) G.FillRectangle(B, x + s * 0.6f, y, s * 0.25f, s);
-                        else G.FillPolygon(B, new[] { new PointF(x + s, y), new PointF(x + s / 2, m), new PointF(x + s, y + s) });
-                        break;
-                    case Glyph.Next:
-                    case Glyph.SkipForward:
-                        G.FillPolygon(B, new[] { new PointF(x + s / 2, y), new PointF(x + s, m), new PointF(x + s / 2, y + s) });
-                        if (Kind == Glyph.Next) G.FillRectangle(B, x + s * 0.15f, y, s * 0.25f, s);
-                        else G.FillPolygon(B, new[] { new PointF(x, y), new PointF(x + s / 2, m), new PointF(x, y + s) });
-                        break;
-                    case Glyph.Repeat:
-                        G.DrawArc(P, x, y, s, s, 0, 280);
-                        G.FillPolygon(B, new[] { new PointF(x + s * 0.7f, y - s * 0.15f), new PointF(x + s, y + s * 0.25f), new PointF(x + s * 0.55f, y + s * 0.3f) });
-                        break;
-                    case Glyph.Grid:
-                        for (int i = 0; i < 4; i++) G.FillRectangle(B, x + (i % 2) * s * 0.55f, y + (i / 2) * s * 0.55f, s * 0.45f, s * 0.45f);
-                        break;
-                    case Glyph.Column:
-                    case Glyph.Tools:
-                        for (int i = 0; i < 3; i++)
-                        {
-                            float ly = y + s * (0.1f + 0.4f * i);
-                            G.DrawLine(P, x, ly, x + s, ly);
-                            if (Kind == Glyph.Tools) G.FillEllipse(B, x + s * (0.2f + 0.3f * ((i + 1) % 3)) - s * 0.12f, ly - s * 0.12f, s * 0.24f, s * 0.24f);
-                        }
-                        break;
-                    case Glyph.List:
-                        for (int i = 0; i < 2; i++)
-                        {
-                            G.FillRectangle(B, x, y + i * s * 0.55f, s * 0.4f, s * 0.45f);
-                            G.DrawLine(P, x + s * 0.55f, y + i * s * 0.55f + s * 0.22f, x + s, y + i * s * 0.55f + s * 0.22f);
-                        }
-                        break;
-                    case Glyph.Background:
-                        G.DrawEllipse(P, x, y, s, s);
-                        G.FillPie(B, x, y, s, s, 90, 180);
-                        break;
-                    case Glyph.Speaker:
-                        G.FillPolygon(B, new[] { new PointF(x, y + s * 0.3f), new PointF(x + s * 0.3f, y + s * 0.3f), new PointF(x + s * 0.65f, y), new PointF(x + s * 0.65f, y + s), new PointF(x + s * 0.3f, y + s * 0.7f), new PointF(x, y + s * 0.7f) });
-                        break;
-                    case Glyph.Open:
-                        G.DrawRectangle(P, x, y + s * 0.25f, s * 0.75f, s * 0.75f);
-                        G.DrawLine(P, x + s * 0.4f, y + s * 0.6f, x + s, y);
-                        G.FillPolygon(B, new[] { new PointF(x + s * 0.55f, y - s * 0.05f), new PointF(x + s * 1.05f, y - s * 0.05f), new PointF(x + s * 1.05f, y + s * 0.45f) });
-                        break;
-                    case Glyph.Enlarge:
-                    case Glyph.Size:
-                        G.DrawRectangle(P, x, y, s, s);
-                        if (Kind == Glyph.Size) G.FillRectangle(B, x + s * 0.25f, y + s * 0.25f, s * 0.5f, s * 0.5f);
-                        else G.DrawLine(P, x + s * 0.2f, y + s * 0.8f, x + s * 0.8f, y + s * 0.2f);
-                        break;
-                    case Glyph.Resize:
-                    case Glyph.Quality:
-                    case Glyph.Title:
-                        using (Font Small = new Font(Font.FontFamily, Math.Max(6f, s * 0.7f), FontStyle.Bold, GraphicsUnit.Pixel))
-                        {
-                            StringFormat Format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-                            G.DrawString(Kind == Glyph.Resize ? "1:1" : Kind == Glyph.Quality ? "HQ" : "T", Small, B, Rect, Format);
-                        }
-                        break;
+                    using (Font Small = new Font(Font.FontFamily, Math.Max(6f, s * 7), FontStyle.Bold, GraphicsUnit.Pixel))
+                    {
+                        MyFormat.Alignment = StringAlignment.Center;
+                        G.DrawString(Kind == Glyph.Resize ? "1:1" : Kind == Glyph.Quality ? "HQ" : "T", Small, B, Rect, MyFormat);
+                    }
+                    return;
+                }
+                foreach (int[] Polygon in MyGlyphs[(int)Kind])
+                {
+                    PointF[] Points = new PointF[Polygon.Length / 2];
+                    for (int i = 0; i < Points.Length; i++) Points[i] = new PointF(x + Polygon[i * 2] * s, y + Polygon[i * 2 + 1] * s);
+                    G.FillPolygon(B, Points);
                 }
             }
         }
 
-        /// <summary>A flat button: pressed state, hover, a glyph.</summary>
+        /// <summary>A flat button: pressed background, hover frame, glyph.</summary>
         private void DrawButton(Graphics G, Rectangle Rect, Glyph Kind, bool Pressed, bool Hover, bool Enabled, bool Dark)
         {
             if (Pressed) G.FillRectangle(GetBrush(Dark ? 0xFF505050u : 0xFFC8DCF0u), Rect);
             if (Hover && Enabled) G.DrawRectangle(Dark ? Pens.Gray : Pens.SteelBlue, Rect.X, Rect.Y, Rect.Width - 1, Rect.Height - 1);
-            Color Color = !Enabled ? Color.Gray : Dark ? Color.White : Color.FromArgb(60, 60, 60);
-            DrawGlyph(G, Kind, Rect, Color);
+            DrawGlyph(G, Kind, Rect, !Enabled ? Color.Gray : Dark ? Color.White : Color.FromArgb(60, 60, 60));
         }
 
         /// <summary>A round dark button over a picture.</summary>
@@ -1982,11 +1662,7 @@ namespace TDDrawUser
                 G.DrawRectangle(Pens.CornflowerBlue, MyBand);
             }
             G.Restore(State);
-            if (PanelShown())
-            {
-                G.FillRectangle(GetBrush(0xFFF0F0F0), Width + (MyScrollBar.Visible ? MyScrollBar.Width : 0), 0, PanelSize.Width, ClientSize.Height);
-                if (MyPanelButton) DrawButton(G, PanelCloseRect(), Glyph.Close, false, MyHover != null && MyHover.Type == HitType.PanelButton, true, false);
-            }
+            if (PanelShown()) G.FillRectangle(GetBrush((uint)MyPanel.BackColor.ToArgb()), ClientSize.Width - PanelSize.Width, 0, PanelSize.Width, ClientSize.Height);
         }
 
         private void PaintGroup(Graphics G, GroupBox Box)
@@ -1997,33 +1673,23 @@ namespace TDDrawUser
             G.DrawLine(Pens.LightSteelBlue, Caption.X, Caption.Bottom - 1, Caption.Right, Caption.Bottom - 1);
             Rectangle Arrow = new Rectangle(Caption.X + MyPad, Caption.Y, MyButtonSize / 2, Caption.Height);
             DrawGlyph(G, Group.Expanded ? Glyph.ArrowDown : Glyph.ArrowRight, Arrow, Color.DimGray);
-            int Selected = 0;
-            foreach (TDImageGroupRowItem Row in Group.ItemList)
+            int TextRight = Caption.Right - MyPad;
+            for (int i = 0; i < 4; i++)
             {
-                if (Row.Selected) Selected++;
+                Rectangle Rect = CaptionButton(Box, i);
+                if (Rect.IsEmpty) continue;
+                TextRight = Math.Min(TextRight, Rect.X - MyPad);
+                bool Pressed = i == 3 ? Group.ExpandedTool : (int)Group.Type == i;
+                DrawButton(G, Rect, i == 3 ? Glyph.Tools : i == 0 ? Glyph.Column : i == 1 ? Glyph.List : Glyph.Grid, Pressed, IsHover(Box, i == 3 ? HitType.ToolToggle : HitType.ViewButton, i), true, false);
             }
-            string Count = ShowSelectCount && Selected > 0 ? "  (" + Selected + " / " + Group.ItemList.Count + ")" : "  (" + Group.ItemList.Count + ")";
-            HitType[] Types;
-            Rectangle[] Buttons = CaptionButtons(Box, out Types);
-            int TextRight = Buttons.Length > 0 ? Buttons[Buttons.Length - 1].X - MyPad : Caption.Right - MyPad;
-            DrawText(G, Group.Text + Count, Rectangle.FromLTRB(Arrow.Right + MyPad, Caption.Y, TextRight, Caption.Bottom), 0xFF203040, StringAlignment.Near);
-            int First = Types.Length > 0 && Types[0] == HitType.ToolToggle ? 1 : 0;
-            for (int i = 0; i < Buttons.Length; i++)
-            {
-                bool Hover = MyHover != null && MyHover.Box != null && MyHover.Box.Group == Box.Group && MyHover.Type == Types[i] && (Types[i] == HitType.ToolToggle || MyHover.Index == ViewOfButton(Group, i, First));
-                if (Types[i] == HitType.ToolToggle) DrawButton(G, Buttons[i], Glyph.Tools, Group.ExpandedTool, Hover, true, false);
-                else
-                {
-                    int View = ViewOfButton(Group, i, First);
-                    DrawButton(G, Buttons[i], View == 0 ? Glyph.Column : View == 1 ? Glyph.List : Glyph.Grid, (int)Group.Type == View, Hover, true, false);
-                }
-            }
+            int Selected = Group.ItemList.FindAll(delegate (TDImageGroupRowItem Row) { return Row.Selected; }).Count;
+            string Count = ShowSelectCount && Selected > 0 ? Selected + " / " + Group.ItemList.Count : Group.ItemList.Count.ToString();
+            DrawText(G, Group.Text + "  (" + Count + ")", Rectangle.FromLTRB(Arrow.Right + MyPad, Caption.Y, TextRight, Caption.Bottom), 0xFF203040, StringAlignment.Near);
             if (!Group.Expanded) return;
             if (!Box.Tool.IsEmpty) PaintTools(G, Box);
             if (!Box.Header.IsEmpty) PaintHeader(G, Box);
-            int FirstRow = Math.Max(0, (MyScroll - Box.Body.Y) / Box.Cell.Height * Box.PerLine);
             int Last = Math.Min(Group.ItemList.Count - 1, ((MyScroll + ClientSize.Height - Box.Body.Y) / Box.Cell.Height + 1) * Box.PerLine);
-            for (int i = FirstRow; i <= Last; i++)
+            for (int i = Math.Max(0, (MyScroll - Box.Body.Y) / Box.Cell.Height * Box.PerLine); i <= Last; i++)
             {
                 if (Group.Type == TDImageGroupType.Column) PaintColumnRow(G, Box, i);
                 else PaintCellRow(G, Box, i);
@@ -2040,21 +1706,17 @@ namespace TDDrawUser
             {
                 TDImageGroupToolItem Tool = Tools[i];
                 Rectangle Rect = Rects[i];
-                bool Hover = MyHover != null && MyHover.Box != null && MyHover.Box.Group == Box.Group && MyHover.Type == HitType.Tool && MyHover.Index == i;
-                Rectangle Icon = new Rectangle(Rect.X + (Tool.Type == TDImageGroupToolType.ScrollBar ? ToolSliderPadding.Left : 0), Rect.Y, Tool.Type == TDImageGroupToolType.ScrollBar ? ToolSliderSize : Rect.Width, Rect.Height);
-                bool Pressed = Tool.Action == TDImageGroupToolAction.Opend ? Group.UsePreview : Tool.Action == TDImageGroupToolAction.Closed ? Group.UseOpen : Tool.Action == TDImageGroupToolAction.Pressed ? Group.UseTitle : Tool.Type == TDImageGroupToolType.Button && Tool.ImageIndex == 3;
-                Glyph Kind = Tool.Action == TDImageGroupToolAction.Opend ? Glyph.Play : Tool.Action == TDImageGroupToolAction.Closed ? Glyph.Open : Tool.Action == TDImageGroupToolAction.Pressed ? Glyph.Title : Tool.ImageIndex == 0 ? Glyph.Size : Tool.ImageIndex == 1 ? Glyph.Grid : Glyph.Quality;
-                if (Pressed) G.FillRectangle(GetBrush(0xFFC8DCF0), Icon);
-                if (Hover && Tool.Type == TDImageGroupToolType.Button) G.DrawRectangle(Pens.SteelBlue, Rect.X, Rect.Y, Rect.Width - 1, Rect.Height - 1);
-                Point At = new Point(Icon.X + ToolImageStripRect.X, Icon.Y + ToolImageStripRect.Y);
-                if (!DrawStripIcon(G, Tool.ImageIndex, At)) DrawGlyph(G, Kind, Icon, Tool.Enabled ? Color.FromArgb(60, 60, 60) : Color.Gray);
-                if (Tool.Type != TDImageGroupToolType.ScrollBar) continue;
+                bool Slider = Tool.Type == TDImageGroupToolType.ScrollBar, Hover = IsHover(Box, HitType.Tool, i);
+                Rectangle Icon = Slider ? new Rectangle(Rect.X + ToolSliderPadding.Left, Rect.Y, ToolSliderSize, Rect.Height) : Rect;
+                TDImageGroupToolAction Action = Tool.Action;
+                bool Pressed = Action == TDImageGroupToolAction.Opend ? Group.UsePreview : Action == TDImageGroupToolAction.Closed ? Group.UseOpen : Action == TDImageGroupToolAction.Pressed ? Group.UseTitle : !Slider && Tool.ImageIndex == 3;
+                Glyph Kind = Action == TDImageGroupToolAction.Opend ? Glyph.Play : Action == TDImageGroupToolAction.Closed ? Glyph.Open : Action == TDImageGroupToolAction.Pressed ? Glyph.Title : Tool.ImageIndex == 0 ? Glyph.Size : Tool.ImageIndex == 1 ? Glyph.Grid : Glyph.Quality;
+                if (!DrawStripIcon(G, Tool.ImageIndex, new Point(Icon.X + ToolImageStripRect.X, Icon.Y + ToolImageStripRect.Y))) DrawButton(G, Icon, Kind, Pressed, Hover && !Slider, Tool.Enabled, false);
+                if (!Slider) continue;
                 Rectangle Track = SliderTrack(Rect, Tool);
-                int Mid = Track.Y + Track.Height / 2;
+                int Mid = Track.Y + Track.Height / 2, Knob = Track.X + (Tool.Value - Tool.MinValue) * Track.Width / Math.Max(1, Tool.MaxValue - Tool.MinValue);
                 G.FillRectangle(GetBrush(0xFFB0B8C0), Track.X, Mid - 1, Track.Width, 3);
-                int Range = Math.Max(1, Tool.MaxValue - Tool.MinValue);
-                int Knob = Track.X + (Tool.Value - Tool.MinValue) * Track.Width / Range;
-                G.FillRectangle(GetBrush(Hover || (MyDrag == DragMode.Slider && MyDownHit.Box == Box && MyDownHit.Index == i) ? 0xFF3070C0u : 0xFF5080B0u), Knob - 3, Mid - Track.Height / 4, 7, Track.Height / 2);
+                G.FillRectangle(GetBrush(Hover ? 0xFF3070C0u : 0xFF5080B0u), Knob - 3, Mid - Track.Height / 4, 7, Track.Height / 2);
                 DrawText(G, Tool.Value.ToString(), new Rectangle(Track.Right, Rect.Y, Rect.Right - Track.Right, Rect.Height), 0xFF404040, StringAlignment.Far);
             }
         }
@@ -2062,6 +1724,11 @@ namespace TDDrawUser
         private void PaintHeader(Graphics G, GroupBox Box)
         {
             TDImageGroupItem Group = Box.Group;
+            foreach (TDImageGroupColumnItem Column in Group.ColumnToolArray)
+            {
+                if (Column.AutoCount == 0 && Column.Width > 0) Column.AutoCount = -1;
+                if (Column.AutoCount >= 0 && Column.AutoCount != Group.ItemList.Count) AutoSizeColumn(Group, Column);
+            }
             Rectangle[] Rects = ColumnRects(Group, Box.Header.Y, Box.Header.Height);
             G.FillRectangle(GetBrush(0xFFF5F5F5), Box.Header);
             G.DrawLine(Pens.Gainsboro, Box.Header.X, Box.Header.Bottom - 1, Box.Header.Right, Box.Header.Bottom - 1);
@@ -2069,8 +1736,8 @@ namespace TDDrawUser
             {
                 TDImageGroupColumnItem Column = Group.ColumnToolArray[i];
                 Rectangle Rect = Rects[i];
-                if (MyHover != null && MyHover.Box != null && MyHover.Box.Group == Box.Group && MyHover.Type == HitType.Header && MyHover.Index == i && Column.Sortable) G.FillRectangle(GetBrush(0xFFE4ECF4), Rect);
                 int Arrow = Group.ColumnToolSortIndex == i && Column.Sortable ? MyButtonSize / 2 : 0;
+                if (Column.Sortable && IsHover(Box, HitType.Header, i)) G.FillRectangle(GetBrush(0xFFE4ECF4), Rect);
                 DrawText(G, Column.Text, new Rectangle(Rect.X + MyPad / 2, Rect.Y, Rect.Width - MyPad - Arrow, Rect.Height), Column.TextColor, StringAlignment.Near);
                 if (Arrow > 0) DrawGlyph(G, Column.Unsort ? Glyph.ArrowDown : Glyph.ArrowUp, new Rectangle(Rect.Right - Arrow - 2, Rect.Y, Arrow, Rect.Height), Color.Gray);
                 if (Column.Sizeable) G.DrawLine(Pens.Gainsboro, Rect.Right - 1, Rect.Y + 3, Rect.Right - 1, Rect.Bottom - 4);
@@ -2082,22 +1749,16 @@ namespace TDDrawUser
             TDImageGroupItem Group = Box.Group;
             TDImageGroupRowItem Row = Group.ItemList[Index];
             Rectangle Cell = RowRect(Box, Index);
-            bool Hover = IsHoverRow(Box, Index);
-            if (Row.Selected) G.FillRectangle(GetBrush(0xFFCDE6FF), Cell);
-            else if (Hover) G.FillRectangle(GetBrush(0xFFEAF3FC), Cell);
-            if (Group.ColumnToolArray == null) return;
-            Rectangle[] Rects = ColumnRects(Group, Cell.Y, Cell.Height);
+            if (Row.Selected || IsHover(Box, HitType.Row, Index)) G.FillRectangle(GetBrush(Row.Selected ? 0xFFCDE6FFu : 0xFFEAF3FCu), Cell);
+            Rectangle[] Rects = Group.ColumnToolArray == null ? new Rectangle[0] : ColumnRects(Group, Cell.Y, Cell.Height);
             for (int i = 0; i < Rects.Length; i++)
             {
                 TDImageGroupColumnItem Column = Group.ColumnToolArray[i];
                 Rectangle Rect = Rects[i];
-                Point Location = Column.ItemImageLocation;
-                Rectangle Image = new Rectangle(Rect.X + Location.X, Rect.Y + Location.Y, Rect.Width - Location.X * 2, Rect.Height - Location.Y * 2);
-                if (Column.ItemImageIndex >= 0 && Row.ImageArray != null && Column.ItemImageIndex < Row.ImageArray.Length) DrawItemImage(G, Row.ImageArray[Column.ItemImageIndex], Image);
-                if (Column.ItemImageStripIndex >= 0 && !DrawStripIcon(G, Column.ItemImageStripIndex, Image.Location))
-                {
-                    DrawGlyph(G, Glyph.Open, Image, Hover && MyHover.Type == HitType.RowClick ? Color.SteelBlue : Color.Gray);
-                }
+                Point At = Column.ItemImageLocation;
+                Rectangle Image = new Rectangle(Rect.X + At.X, Rect.Y + At.Y, Rect.Width - At.X * 2, Rect.Height - At.Y * 2);
+                if (Column.ItemImageIndex >= 0 && Column.ItemImageIndex < Row.ImageArray.Length) DrawItemImage(G, Row.ImageArray[Column.ItemImageIndex], Image);
+                if (Column.ItemImageStripIndex >= 0 && !DrawStripIcon(G, Column.ItemImageStripIndex, Image.Location)) DrawGlyph(G, Glyph.Open, Image, IsHover(Box, HitType.RowClick, Index) ? Color.SteelBlue : Color.Gray);
                 TDImageGroupTextItem Text = RowText(Row, Column.ItemTextIndex) == null ? null : Row.TextArray[Column.ItemTextIndex];
                 if (Text != null) DrawText(G, Text.Text, new Rectangle(Rect.X + MyPad / 2, Rect.Y, Rect.Width - MyPad, Rect.Height), Text.Color, Text.Alignment == TDTextAlignment.CenterWithoutSpace ? StringAlignment.Center : StringAlignment.Near);
             }
@@ -2107,16 +1768,10 @@ namespace TDDrawUser
         {
             TDImageGroupItem Group = Box.Group;
             TDImageGroupRowItem Row = Group.ItemList[Index];
-            Rectangle Cell = RowRect(Box, Index);
-            Rectangle Inner = Rectangle.Inflate(Cell, -2, -2);
-            bool Hover = IsHoverRow(Box, Index);
-            if (Row.Selected)
-            {
-                G.FillRectangle(GetBrush(0xFFCDE6FF), Inner);
-                G.DrawRectangle(Pens.CornflowerBlue, Inner);
-            }
-            else if (Hover) G.FillRectangle(GetBrush(0xFFEAF3FC), Inner);
-            Rectangle Image = ImageBoxRect(Box, Cell);
+            Rectangle Inner = Rectangle.Inflate(RowRect(Box, Index), -2, -2), Image = ImageRect(Box, Index);
+            bool Hover = IsHover(Box, HitType.Row, Index), List = Group.Type == TDImageGroupType.List;
+            if (Row.Selected || Hover) G.FillRectangle(GetBrush(Row.Selected ? 0xFFCDE6FFu : 0xFFEAF3FCu), Inner);
+            if (Row.Selected) G.DrawRectangle(Pens.CornflowerBlue, Inner);
             if (Row == MyPreviewRow)
             {
                 PaintView(G, Image, false);
@@ -2125,41 +1780,33 @@ namespace TDDrawUser
             }
             else
             {
-                int ImageIndex = Group.Type == TDImageGroupType.List ? Group.ListImageIndex : Group.ThumbnailImageIndex;
-                TDImageGroupImageItem[] Images = Row.ImageArray;
-                TDImageGroupImageItem Item = Images != null && ImageIndex >= 0 && ImageIndex < Images.Length ? Images[ImageIndex] : null;
-                if ((Item == null || Item.Image == null) && Images != null && Images.Length > 0) Item = Images[0];
-                DrawItemImage(G, Item, Image);
+                // The thumbnail, or the icon while there is none.
+                int ImageIndex = List ? Group.ListImageIndex : Group.ThumbnailImageIndex;
+                TDImageGroupImageItem Item = ImageIndex >= 0 && ImageIndex < Row.ImageArray.Length ? Row.ImageArray[ImageIndex] : null;
+                DrawItemImage(G, Item != null && Item.Image != null ? Item : Row.ImageArray[0], Image);
                 if (Hover && Group.UsePreview) DrawOverlayButton(G, CornerRect(Image, 0), Glyph.Play);
                 if (Hover && Group.UseOpen) DrawOverlayButton(G, CornerRect(Image, 1), Glyph.Open);
             }
-            int First = Group.Type == TDImageGroupType.List ? Group.ListTextIndex : Group.ThumbnailTextIndex;
-            int Count = Group.Type == TDImageGroupType.List ? Group.ListTextCount : 1;
-            for (int i = First; i < First + Count; i++)
+            int First = List ? Group.ListTextIndex : Group.ThumbnailTextIndex;
+            for (int i = First; i < First + (List ? Group.ListTextCount : 1); i++)
             {
                 TDImageGroupTextItem Text = RowText(Row, i) == null ? null : Row.TextArray[i];
-                if (Text == null || (MyEditRow == Row && MyEditTextIndex == i)) continue;
-                DrawText(G, Text.Text, TextRect(Box, Index, i), i == First ? Text.Color : 0xFF606060, Group.Type == TDImageGroupType.List ? StringAlignment.Near : StringAlignment.Center);
+                if (Text != null && (MyEditRow != Row || MyEditTextIndex != i)) DrawText(G, Text.Text, TextRect(Box, Index, i), i == First ? Text.Color : 0xFF606060, List ? StringAlignment.Near : StringAlignment.Center);
             }
-        }
-
-        private uint PlayerBackColor()
-        {
-            return PlayerColorIndex(0) == 1 ? 0xFF000000 : 0xFFF0F0F0;
         }
 
         /// <summary>The picture area of the large player (Large) or of the preview.</summary>
         private void PaintView(Graphics G, Rectangle View, bool Large)
         {
-            bool Dark = PlayerBackColor() == 0xFF000000 || !Large;
-            G.FillRectangle(GetBrush(Large ? PlayerBackColor() : 0xFF202020), View);
+            bool Dark = !Large || PlayerColorIndex(0) == 1;
+            uint Fore = Dark ? 0xFFFFFFFF : 0xFF000000;
+            G.FillRectangle(GetBrush(Large && !Dark ? 0xFFF0F0F0 : 0xFF101010), View);
             GraphicsState State = G.Save();
             G.IntersectClip(View);
             TDImageGroupPlayerItem Strip = PlayerItem;
             if (Large && PlayerUseThumbnail && Strip != null && Strip.Image != null) DrawBuffer(G, Strip.Image, FitRect(Strip.Image.Size, View, false), true);
-            else if (MyPlayerImage != null) DrawBuffer(G, MyPlayerImage, new Rectangle(View.X + PlayerImagePosition.X, View.Y + PlayerImagePosition.Y, MyPlayerImage.Width, MyPlayerImage.Height), PlayerImageMode != TDDrawMode.Copy);
-            uint Fore = Dark ? 0xFFFFFFFF : 0xFF000000;
-            if (MyPlayerError)
+            else if (MyPlayerImage != null) DrawBuffer(G, MyPlayerImage, new Rectangle(View.Location + (Size)PlayerImagePosition, MyPlayerImage.Size), PlayerImageMode != TDDrawMode.Copy);
+            if (PlayerError)
             {
                 int s = Math.Min(MyButtonSize * 2, Math.Min(View.Width, View.Height) / 2);
                 Rectangle Sign = new Rectangle(View.X + (View.Width - s) / 2, View.Y + (View.Height - s) / 2, s, s);
@@ -2167,19 +1814,13 @@ namespace TDDrawUser
                 DrawGlyph(G, Glyph.Close, Sign, Color.White);
                 if (Large) DrawText(G, PlayerTextError ?? MyPlayerTextTitle, new Rectangle(View.X, Sign.Bottom, View.Width, MyLineHeight * 2), Fore, StringAlignment.Center);
             }
-            if (Large)
+            if (!Large && PlayerDuration > 0 && PlayerPosition >= 0) G.FillRectangle(GetBrush(0xFF3399FF), View.X, View.Bottom - 3, (int)(View.Width * Math.Min(1, (double)PlayerPosition / PlayerDuration)), 3);
+            if (Large) DrawText(G, MyPlayerTextTitle, new Rectangle(View.X + MyPad, View.Y + MyPad, View.Width - MyPad * 2, MyLineHeight), Fore, StringAlignment.Near);
+            string[] Lines = PlayerAudioTextArray;
+            bool Audio = PlayerMode == TDImageGroupPlayerMode.Audio || PlayerMode == TDImageGroupPlayerMode.PictureAudio;
+            for (int i = 0; Large && Audio && Lines != null && i < Lines.Length; i++)
             {
-                DrawText(G, MyPlayerTextTitle, new Rectangle(View.X + MyPad, View.Y + MyPad, View.Width - MyPad * 2, MyLineHeight), Fore, StringAlignment.Near);
-                string[] Lines = PlayerAudioTextArray;
-                bool Audio = PlayerMode == TDImageGroupPlayerMode.Audio || PlayerMode == TDImageGroupPlayerMode.PictureAudio;
-                for (int i = 0; Audio && Lines != null && i < Lines.Length; i++)
-                {
-                    DrawText(G, Lines[i], new Rectangle(View.X + MyPad, View.Bottom - MyPad - (Lines.Length - i) * MyLineHeight, View.Width - MyPad * 2, MyLineHeight), Fore, StringAlignment.Near);
-                }
-            }
-            else if (PlayerDuration > 0 && PlayerPosition >= 0)
-            {
-                G.FillRectangle(GetBrush(0xFF3399FF), View.X, View.Bottom - 3, (int)(View.Width * Math.Min(1, (double)PlayerPosition / PlayerDuration)), 3);
+                DrawText(G, Lines[i], new Rectangle(View.X + MyPad, View.Bottom - MyPad - (Lines.Length - i) * MyLineHeight, View.Width - MyPad * 2, MyLineHeight), Fore, StringAlignment.Near);
             }
             G.Restore(State);
         }
@@ -2188,40 +1829,33 @@ namespace TDDrawUser
         {
             PaintView(G, PlayerViewRect(), true);
             if (MyPlayerHide) return;
-            Rectangle Bar = new Rectangle(0, ClientSize.Height - MyBarHeight, ClientSize.Width, MyBarHeight);
-            G.FillRectangle(GetBrush(0xFF2A2A2A), Bar);
-            foreach (KeyValuePair<PlayerButton, Rectangle> Pair in PlayerButtons())
+            G.FillRectangle(GetBrush(0xFF2A2A2A), 0, ClientSize.Height - MyBarHeight, ClientSize.Width, MyBarHeight);
+            Rectangle[] Rects = PlayerRects();
+            for (int i = 0; i < (int)PlayerButton.Volume; i++)
             {
-                Rectangle Rect = Pair.Value;
-                bool Enabled = PlayerButtonEnabled(Pair.Key), Hover = MyPlayerHover == Pair.Key;
-                switch (Pair.Key)
-                {
-                    case PlayerButton.Seek:
-                        int Mid = Rect.Y + Rect.Height / 2;
-                        G.FillRectangle(GetBrush(0xFF606060), Rect.X, Mid - 2, Rect.Width, 4);
-                        if (Enabled)
-                        {
-                            int Done = (int)(Rect.Width * Math.Min(1, (double)PlayerPosition / PlayerDuration));
-                            G.FillRectangle(GetBrush(0xFF3399FF), Rect.X, Mid - 2, Done, 4);
-                            G.FillEllipse(Brushes.White, Rect.X + Done - 5, Mid - 5, 10, 10);
-                        }
-                        string Time = PlayerDuration > 0 ? TimeText(Math.Max(0, PlayerPosition)) + " / " + TimeText(PlayerDuration) : "";
-                        DrawText(G, Time, new Rectangle(Rect.Right + MyPad, Rect.Y, PlayerButtonRect(PlayerButton.Repeat).X - Rect.Right - MyPad, Rect.Height), 0xFFE0E0E0, StringAlignment.Near);
-                        break;
-                    case PlayerButton.Volume:
-                        for (int i = 0; i < 5; i++)
-                        {
-                            int h = Rect.Height * (i + 2) / 8, w = Rect.Width / 5;
-                            G.FillRectangle(GetBrush(i < MyPlayerVolumeIndex && !PlayerMute ? 0xFFE0E0E0u : 0xFF606060u), Rect.X + i * w + 1, Rect.Bottom - h - 2, w - 2, h);
-                        }
-                        break;
-                    default:
-                        Glyph Kind = (Glyph)Enum.Parse(typeof(Glyph), Pair.Key == PlayerButton.Pause ? (PlayerState == TDImageGroupPlayerState.Playing ? "Pause" : "Play") : Pair.Key == PlayerButton.Strip ? "Grid" : Pair.Key == PlayerButton.Mute ? (PlayerMute ? "Mute" : "Speaker") : Pair.Key.ToString());
-                        bool Pressed = Pair.Key == PlayerButton.Repeat ? PlayerRepeat : Pair.Key == PlayerButton.Strip ? PlayerUseThumbnail : Pair.Key == PlayerButton.Resize && PlayerOrginalSize;
-                        DrawButton(G, Rect, Kind, Pressed, Hover, Enabled, true);
-                        break;
-                }
+                Glyph Kind = i == (int)PlayerButton.Pause && PlayerState == TDImageGroupPlayerState.Playing ? Glyph.Pause : i == (int)PlayerButton.Mute && PlayerMute ? Glyph.Mute : (Glyph)i;
+                bool Pressed = i == (int)PlayerButton.Repeat ? PlayerRepeat : i == (int)PlayerButton.Strip ? PlayerUseThumbnail : i == (int)PlayerButton.Resize && PlayerOrginalSize;
+                DrawButton(G, Rects[i], Kind, Pressed, MyPlayerHover == i, PlayerButtonEnabled((PlayerButton)i), true);
             }
+            Rectangle Volume = Rects[(int)PlayerButton.Volume], Seek = Rects[(int)PlayerButton.Seek];
+            for (int i = 0; i < 5; i++)
+            {
+                int h = Volume.Height * (i + 2) / 8, w = Volume.Width / 5;
+                G.FillRectangle(GetBrush(i < MyPlayerVolumeIndex && !PlayerMute ? 0xFFE0E0E0u : 0xFF606060u), Volume.X + i * w + 1, Volume.Bottom - h - 2, w - 2, h);
+            }
+            int Mid = Seek.Y + Seek.Height / 2;
+            G.FillRectangle(GetBrush(0xFF606060), Seek.X, Mid - 2, Seek.Width, 4);
+            if (!PlayerButtonEnabled(PlayerButton.Seek)) return;
+            int Done = (int)(Seek.Width * Math.Min(1, (double)PlayerPosition / PlayerDuration));
+            G.FillRectangle(GetBrush(0xFF3399FF), Seek.X, Mid - 2, Done, 4);
+            G.FillEllipse(Brushes.White, Seek.X + Done - 5, Mid - 5, 10, 10);
+            DrawText(G, TimeText(PlayerPosition) + " / " + TimeText(PlayerDuration), new Rectangle(Seek.Right + MyPad, Seek.Y, MyTimeWidth + MyPad, Seek.Height), 0xFFE0E0E0, StringAlignment.Near);
+        }
+
+        private static string TimeText(long Ticks)
+        {
+            TimeSpan Time = new TimeSpan(Ticks);
+            return Time.TotalHours >= 1 ? Time.ToString(@"h\:mm\:ss") : Time.ToString(@"m\:ss");
         }
         #endregion
     }

@@ -85,7 +85,6 @@ namespace TDDrawUser
     /// <summary>A picture of a row. With a rectangle, the picture sits there in a box centred around it.</summary>
     public class TDImageGroupImageItem
     {
-        internal bool Thumbnail;
         internal bool HasRect;
         internal Rectangle Rect;
 
@@ -96,7 +95,6 @@ namespace TDDrawUser
 
         public TDImageGroupImageItem(bool Thumbnail, TDDrawImage Image)
         {
-            this.Thumbnail = Thumbnail;
             this.Image = Image;
             UseBorder = Thumbnail;
             UseShadow = Thumbnail;
@@ -145,6 +143,9 @@ namespace TDDrawUser
     /// <summary>A column of the column view: a row text, a row picture or a strip icon.</summary>
     public class TDImageGroupColumnItem
     {
+        /// <summary>Row count the width was measured for; -1 once the user sized the column.</summary>
+        internal int AutoCount;
+
         public bool Sizeable { get; set; }
         public bool Sortable { get; set; }
         public bool Selectable { get; set; }

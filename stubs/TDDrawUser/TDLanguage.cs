@@ -187,18 +187,18 @@ namespace TDDrawUser
 
         private static readonly string[] MyGerman =
         {
-            "Hilfe", "Hilfe öffnen", "Temporären Ordner zerstören und beenden", "Fragt, ob der temporäre Ordner zerstört werden soll, und schließt das Programm.",
+            "Hilfe", "Hilfe öffnen", "Temporären Ordner zerstören und beenden", "Zerstört auf Wunsch den temporären Ordner und beendet das Programm.",
             "Fehler", "Information", "Frage", "OK", "Ja", "Nein", "Kennwort:", "Programminformation", "Dateitypen:",
-            "Die Hilfedatei {0} ist nicht vorhanden.", "Thema: {0}", "Befehlszeile", "Aufruf: {0} [{1}] [MultiLanguage=Save|de|en] [Help]",
+            "Die Hilfedatei {0} ist nicht vorhanden.", "Thema: {0}", "Befehlszeile", "Aufruf: {0}{1} [MultiLanguage=Save|de|en] [Help]",
             "{0}  öffnet eine Datei mit der Endung {1}", "MultiLanguage=Save  schreibt die Sprachdatei {0}", "MultiLanguage=de  zeigt die Texte auf Deutsch (en: Englisch)",
-            "Help  zeigt dieses Fenster", "Ziehen ändert die Breite, Doppelklick blendet die linke Seite aus oder ein."
+            "Help  zeigt dieses Fenster", "Ziehen ändert die Breite, Doppelklick blendet links aus oder ein."
         };
 
         private static readonly string[] MyEnglish =
         {
-            "Help", "Open help", "Shred temporary folder and exit", "Asks whether the temporary folder shall be destroyed, then closes the program.",
+            "Help", "Open help", "Shred temporary folder and exit", "Destroys the temporary folder if wanted, then exits.",
             "Error", "Information", "Question", "OK", "Yes", "No", "Password:", "Program information", "File types:",
-            "The help file {0} is not available.", "Topic: {0}", "Command line", "Usage: {0} [{1}] [MultiLanguage=Save|de|en] [Help]",
+            "The help file {0} is not available.", "Topic: {0}", "Command line", "Usage: {0}{1} [MultiLanguage=Save|de|en] [Help]",
             "{0}  opens a file with the extension {1}", "MultiLanguage=Save  writes the language file {0}", "MultiLanguage=de  shows the texts in German (en: English)",
             "Help  shows this window", "Drag to change the width, double-click to hide or show the left side."
         };

@@ -71,6 +71,138 @@ namespace TDDrawUser
         }
     }
 
+    /// <summary>A strip of fields (toolbar, status strip, dialog help strip) that draws them and reports clicks.</summary>
+    internal class TDFieldStrip : TDDrawControl
+    {
+        internal readonly List<TDMainToolItem> Items = new List<TDMainToolItem>();
+        internal TDDrawImage Image;
+        internal Size ImageSize;
+        internal TDDrawImage MainImage;
+        internal Size MainImageSize;
+        internal Action<bool, TDMainToolItem> Click;
+        private TDMainToolItem MyHover;
+        private TDMainToolItem MyPressed;
+
+        internal TDFieldStrip()
+        {
+            SetStyle(ControlStyles.Selectable, false);
+        }
+
+        internal TDMainToolItem Add(TDMainToolItem Item)
+        {
+            Item.Owner = this;
+            Items.Add(Item);
+            return Item;
+        }
+
+        /// <summary>Adds a frame field, a text button whose ID is its field type.</summary>
+        internal void AddField(TDWindowFieldType Type, int TextIndex, int TipIndex)
+        {
+            string[] Text = TDDrawControlLanguage.ControlText;
+            Add(new TDMainToolItem { Kind = 1, ID = (int)Type, Text = Text[TextIndex], Tip = Text[TipIndex], Color = SystemColors.ControlText, Enabled = true });
+            Height = TDPaint.TextSize("?").Height + TDGlobalSetting.ZoomInt32(14);
+        }
+
+        /// <summary>Places the items from the left and returns the width they need.</summary>
+        internal int UpdateWidth()
+        {
+            int Pad = TDGlobalSetting.ZoomInt32(4);
+            int X = Pad;
+            foreach (TDMainToolItem Item in Items)
+            {
+                int W = Item.Kind == 0 ? ImageSize.Width + 2 * Pad : Item.Kind == 2 ? 3 * Pad : TDPaint.TextSize(Item.Text).Width + 3 * Pad;
+                Item.Bounds = new Rectangle(X, Pad, W, Math.Max(0, Height - 2 * Pad));
+                X += W + Pad / 2;
+            }
+            Invalidate();
+            return X + Pad + (MainImage == null ? 0 : MainImageSize.Width + 2 * Pad);
+        }
+
+        private bool Clickable(TDMainToolItem Item)
+        {
+            return Item != null && Item.Kind != 2 && Item.Enabled && Enabled;
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            UpdateWidth();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            e.Graphics.FillRectangle(SystemBrushes.ControlLight, ClientRectangle);
+            foreach (TDMainToolItem Item in Items)
+            {
+                Rectangle R = Item.Bounds;
+                if (Item.Kind == 2)
+                {
+                    e.Graphics.DrawLine(SystemPens.ControlDark, R.X + R.Width / 2, R.Top + 2, R.X + R.Width / 2, R.Bottom - 2);
+                }
+                else if (Item.Kind == 0)
+                {
+                    TDPaint.Face(e.Graphics, R, Item == MyHover && Clickable(Item), Item.Select || (Item == MyPressed && Item == MyHover), Item.Enabled && Enabled);
+                    TDPaint.Symbol(e.Graphics, Image, ImageSize, Item.Symbol, R, Item.Enabled && Enabled, SystemColors.ControlLight);
+                }
+                else
+                {
+                    if (Item.Enabled) TDPaint.Face(e.Graphics, R, Item == MyHover && Clickable(Item), Item == MyPressed && Item == MyHover, Enabled);
+                    TDPaint.Text(e.Graphics, Item.Text, R, Item.Color, TextFormatFlags.HorizontalCenter);
+                }
+            }
+            if (MainImage == null) return;
+            int Pad = TDGlobalSetting.ZoomInt32(4);
+            double Zoom = Math.Min(1, (double)(Height - 2 * Pad) / Math.Max(1, MainImageSize.Height));
+            Size S = new Size((int)(MainImageSize.Width * Zoom), (int)(MainImageSize.Height * Zoom));
+            TDDrawControl.DrawImage(e.Graphics, MainImage, new Rectangle(Width - Pad - S.Width, (Height - S.Height) / 2, S.Width, S.Height), new Rectangle(Point.Empty, MainImage.Size));
+        }
+
+        private TDMainToolItem Hit(Point Location)
+        {
+            foreach (TDMainToolItem Item in Items) if (Item.Bounds.Contains(Location)) return Item;
+            return null;
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            TDMainToolItem Item = Hit(e.Location);
+            if (Item == MyHover) return;
+            MyHover = Item;
+            TipText = Item == null ? null : Item.Tip;
+            Invalidate();
+        }
+
+        protected override void OnMouseLeave(EventArgs e)
+        {
+            base.OnMouseLeave(e);
+            MyHover = null;
+            Invalidate();
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            TDMainToolItem Item = Hit(e.Location);
+            if (e.Button != MouseButtons.Left || !Clickable(Item)) return;
+            MyPressed = Item;
+            Invalidate();
+            Click(true, Item);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            TDMainToolItem Item = MyPressed;
+            MyPressed = null;
+            Invalidate();
+            if (Item == null || !Item.Bounds.Contains(e.Location) || !Clickable(Item)) return;
+            if (Item.Toggle) Item.Select = !Item.Select;
+            Click(false, Item);
+            MyHover = null;
+        }
+    }
+
     public class TDMainFrameControl : TDDrawControl
     {
         public delegate void CloseHandle();
@@ -82,131 +214,8 @@ namespace TDDrawUser
         public event ToolClickHandle ToolClickEvent;
         public event OpenHandle OpenEvent;
 
-        /// <summary>A strip of items (the toolbar, the status strip) that draws them and reports clicks.</summary>
-        private class Strip : TDDrawControl
-        {
-            internal readonly List<TDMainToolItem> Items = new List<TDMainToolItem>();
-            internal TDDrawImage Image;
-            internal Size ImageSize;
-            internal TDDrawImage MainImage;
-            internal Size MainImageSize;
-            internal Action<bool, TDMainToolItem> Click;
-            private TDMainToolItem MyHover;
-            private TDMainToolItem MyPressed;
-
-            internal Strip()
-            {
-                SetStyle(ControlStyles.Selectable, false);
-            }
-
-            internal TDMainToolItem Add(TDMainToolItem Item)
-            {
-                Item.Owner = this;
-                Items.Add(Item);
-                return Item;
-            }
-
-            /// <summary>Places the items from the left and returns the width they need.</summary>
-            internal int UpdateWidth()
-            {
-                int Pad = TDGlobalSetting.ZoomInt32(4);
-                int X = Pad;
-                foreach (TDMainToolItem Item in Items)
-                {
-                    int W = Item.Kind == 0 ? ImageSize.Width + 2 * Pad : Item.Kind == 2 ? 3 * Pad : TDPaint.TextSize(Item.Text).Width + 3 * Pad;
-                    Item.Bounds = new Rectangle(X, Pad, W, Math.Max(0, Height - 2 * Pad));
-                    X += W + Pad / 2;
-                }
-                Invalidate();
-                return X + Pad + (MainImage == null ? 0 : MainImageSize.Width + 2 * Pad);
-            }
-
-            private bool Clickable(TDMainToolItem Item)
-            {
-                return Item != null && Item.Kind != 2 && Item.Enabled && Enabled;
-            }
-
-            protected override void OnResize(EventArgs e)
-            {
-                base.OnResize(e);
-                UpdateWidth();
-            }
-
-            protected override void OnPaint(PaintEventArgs e)
-            {
-                e.Graphics.FillRectangle(SystemBrushes.ControlLight, ClientRectangle);
-                foreach (TDMainToolItem Item in Items)
-                {
-                    Rectangle R = Item.Bounds;
-                    if (Item.Kind == 2)
-                    {
-                        e.Graphics.DrawLine(SystemPens.ControlDark, R.X + R.Width / 2, R.Top + 2, R.X + R.Width / 2, R.Bottom - 2);
-                    }
-                    else if (Item.Kind == 0)
-                    {
-                        TDPaint.Face(e.Graphics, R, Item == MyHover && Clickable(Item), Item.Select || (Item == MyPressed && Item == MyHover), Item.Enabled && Enabled);
-                        TDPaint.Symbol(e.Graphics, Image, ImageSize, Item.Symbol, R, Item.Enabled && Enabled, SystemColors.ControlLight);
-                    }
-                    else
-                    {
-                        if (Item.Enabled) TDPaint.Face(e.Graphics, R, Item == MyHover && Clickable(Item), Item == MyPressed && Item == MyHover, Enabled);
-                        TDPaint.Text(e.Graphics, Item.Text, R, Item.Color, TextFormatFlags.HorizontalCenter);
-                    }
-                }
-                if (MainImage == null) return;
-                int Pad = TDGlobalSetting.ZoomInt32(4);
-                double Zoom = Math.Min(1, (double)(Height - 2 * Pad) / Math.Max(1, MainImageSize.Height));
-                Size S = new Size((int)(MainImageSize.Width * Zoom), (int)(MainImageSize.Height * Zoom));
-                TDDrawControl.DrawImage(e.Graphics, MainImage, new Rectangle(Width - Pad - S.Width, (Height - S.Height) / 2, S.Width, S.Height), new Rectangle(Point.Empty, MainImage.Size));
-            }
-
-            private TDMainToolItem Hit(Point Location)
-            {
-                foreach (TDMainToolItem Item in Items) if (Item.Bounds.Contains(Location)) return Item;
-                return null;
-            }
-
-            protected override void OnMouseMove(MouseEventArgs e)
-            {
-                base.OnMouseMove(e);
-                TDMainToolItem Item = Hit(e.Location);
-                if (Item == MyHover) return;
-                MyHover = Item;
-                TipText = Item == null ? null : Item.Tip;
-                Invalidate();
-            }
-
-            protected override void OnMouseLeave(EventArgs e)
-            {
-                base.OnMouseLeave(e);
-                MyHover = null;
-                Invalidate();
-            }
-
-            protected override void OnMouseDown(MouseEventArgs e)
-            {
-                base.OnMouseDown(e);
-                TDMainToolItem Item = Hit(e.Location);
-                if (e.Button != MouseButtons.Left || !Clickable(Item)) return;
-                MyPressed = Item;
-                Invalidate();
-                Click(true, Item);
-            }
-
-            protected override void OnMouseUp(MouseEventArgs e)
-            {
-                base.OnMouseUp(e);
-                TDMainToolItem Item = MyPressed;
-                MyPressed = null;
-                Invalidate();
-                if (Item == null || !Item.Bounds.Contains(e.Location) || !Clickable(Item)) return;
-                if (Item.Toggle) Item.Select = !Item.Select;
-                Click(false, Item);
-            }
-        }
-
-        private readonly Strip MyToolBar = new Strip();
-        private readonly Strip MyStatusBar = new Strip();
+        private readonly TDFieldStrip MyToolBar = new TDFieldStrip();
+        private readonly TDFieldStrip MyStatusBar = new TDFieldStrip();
         private readonly TDMainInfoArgs MyInfoArgs = new TDMainInfoArgs();
         private TDDrawControl MySpliterControl;
         private TDDrawControl MyMainControl;
@@ -216,20 +225,19 @@ namespace TDDrawUser
         private int MyDragOffset = -1;
         private int MyToolWidth;
 
-        public TDMainFrameControl(bool UseTool, bool UseSpliter, bool C, bool D, int Width)
+        /// <summary>The meaning of the flags and the width is not visible from the callers; the frame does not use them.</summary>
+        public TDMainFrameControl(bool Flag1, bool Flag2, bool Flag3, bool Flag4, int Value)
         {
             SetStyle(ControlStyles.Selectable, false);
             BackColor = SystemColors.Control;
-            string[] Text = TDDrawControlLanguage.ControlText;
             MyToolBar.Click = (Down, Item) => { if (ToolClickEvent != null) ToolClickEvent(Down, Item, Item.ID); };
             MyStatusBar.Click = StatusBar_Click;
-            MyStatusBar.Add(new TDMainToolItem { Kind = 1, ID = (int)TDWindowFieldType.HStatus2, Text = Text[TDDrawControlLanguage.FieldHelp], Tip = Text[TDDrawControlLanguage.FieldHelpTip], Color = SystemColors.ControlText, Enabled = true });
-            MyStatusBar.Add(new TDMainToolItem { Kind = 1, ID = (int)TDWindowFieldType.HStatus5, Text = Text[TDDrawControlLanguage.FieldShred], Tip = Text[TDDrawControlLanguage.FieldShredTip], Color = SystemColors.ControlText, Enabled = true });
-            MyStatusBar.Height = TDPaint.TextSize("?").Height + TDGlobalSetting.ZoomInt32(14);
+            MyStatusBar.AddField(TDWindowFieldType.HStatus2, TDDrawControlLanguage.FieldHelp, TDDrawControlLanguage.FieldHelpTip);
+            MyStatusBar.AddField(TDWindowFieldType.HStatus5, TDDrawControlLanguage.FieldShred, TDDrawControlLanguage.FieldShredTip);
             MyToolBar.ImageSize = TDGlobalSetting.ZoomSize(20, 20);
             Controls.Add(MyToolBar);
             Controls.Add(MyStatusBar);
-            TipText = Text[TDDrawControlLanguage.SpliterTip];
+            TipText = TDDrawControlLanguage.ControlText[TDDrawControlLanguage.SpliterTip];
         }
 
         public bool UseButtonApply { get; set; }

@@ -139,7 +139,7 @@ namespace TDDrawUser
         {
             string[] Text = TDDrawControlLanguage.ControlText;
             string Program = Path.GetFileName(Environment.GetCommandLineArgs()[0]);
-            MyText = string.Format(Text[TDDrawControlLanguage.HelpUsage], Program, UseFilePath ? FileName : "") + Environment.NewLine + Environment.NewLine;
+            MyText = string.Format(Text[TDDrawControlLanguage.HelpUsage], Program, UseFilePath ? " [" + FileName + "]" : "") + Environment.NewLine + Environment.NewLine;
             if (UseFilePath) MyText += string.Format(Text[TDDrawControlLanguage.HelpFile], FileName, FileExtension) + Environment.NewLine;
             MyText += string.Format(Text[TDDrawControlLanguage.HelpLanguageSave], TDMultiLanguage.FilePath) + Environment.NewLine;
             MyText += Text[TDDrawControlLanguage.HelpLanguage] + Environment.NewLine + Text[TDDrawControlLanguage.HelpHelp];
