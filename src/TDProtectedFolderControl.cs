@@ -513,7 +513,7 @@ namespace TDFileProtected {
             } else {
                 IOClipboard.Release();
             }
-            if (!this.MyInsertEnabled && Clipboard.ContainsData("FileDrop")) {
+            if (!this.MyInsertEnabled && IOClipboard.GetFileDrop() != null) {
                 this.MyInsertEnabled = true;
             }
             if (!this.MyInsertEnabled && Clipboard.ContainsData("FileGroupDescriptorW")) {
@@ -566,7 +566,7 @@ namespace TDFileProtected {
         /// <summary>
         /// Three drag modes. MyUseDragDrop is a folder move started in this tree. MyUseDragDropFile
         /// is a file move from MyDragDropFolderRow. Otherwise the data comes from outside, and
-        /// MyDragDropHasFile records whether the payload holds a folder so DragOver can ask for a
+        /// MyDragDropHasFile records whether the payload holds a file so DragOver can ask for a
         /// target row.
         /// </summary>
         private void Data_DragEnterEvent(int RowIndex, TDDataRowItem RowItem, int ItemIndex, TDDataItem Item, DragEventArgs Args) {
@@ -618,14 +618,14 @@ namespace TDFileProtected {
                         foreach (string str in strArray) {
                             IOSystemType systemType = IODirectory.GetSystemType(str);
                             switch (systemType) {
+                                case IOSystemType.Directory:
+                                    break;
+
+                                // A dropped file must land on a row (the root holds only folders).
+                                // Folders leave the loop and are allowed anywhere.
                                 case IOSystemType.File:
                                 case IOSystemType.FileFound:
                                 case IOSystemType.FileNew:
-                                    break;
-
-                                // A dropped directory must land on a row. Plain files leave the
-                                // loop and are allowed anywhere.
-                                case IOSystemType.Directory:
                                     this.MyDragDropHasFile = true;
                                     if (RowItem != null) {
                                         Args.Effect = DragDropEffects.Copy;

@@ -628,7 +628,7 @@ public class TDProtectedWindow : ITDExchange
 			if (!Clipboard.ContainsData("FileGroupDescriptorW")) return;
 			ExchangeCopyProtectItem(DirectoryPath, Clipboard.GetDataObject());
 		}
-		else if (Clipboard.ContainsData("FileDrop"))
+		else if (IOClipboard.GetFileDrop() != null)
 		{
 			string[] Pathes = IOClipboard.GetFileDrop();
 			// An empty FileDrop list is ignored.
