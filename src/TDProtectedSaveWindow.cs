@@ -291,8 +291,13 @@ namespace TDFileProtected
             string BackupPath = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath) + " " + MyTextBackup.Text + Path.GetExtension(FilePath));
             try
             {
-                if (File.Exists(BackupPath)) File.Delete(BackupPath);
-                File.Move(FilePath, BackupPath);
+                // The parts of a split archive (".002", ".003", ...) go with it.
+                string Suffix = string.Empty;
+                for (int Part = 2; Suffix.Length == 0 || File.Exists(FilePath + Suffix); Suffix = "." + (Part++).ToString("000"))
+                {
+                    if (File.Exists(BackupPath + Suffix)) File.Delete(BackupPath + Suffix);
+                    File.Move(FilePath + Suffix, BackupPath + Suffix);
+                }
             }
             catch (Exception)
             {
@@ -330,7 +335,7 @@ namespace TDFileProtected
         private void MainControl_ClickEvent(bool Down, TDWindowFieldType FieldType)
         {
             if (Down) return;
-            if (FieldType == TDWindowFieldType.Help || FieldType == TDWindowFieldType.ClientIcon)
+            if (FieldType == TDWindowFieldType.Help)
             {
                 TDHelpReaderWindow.ShowDialog("FileProtected", "FileProtected.tdhr", "Save");
             }

@@ -94,6 +94,8 @@ namespace TDDrawUser
             base.OnMouseUp(e);
             if (!MyPressed) return;
             MyPressed = false;
+            // A click may open a dialog that takes the mouse away without a MouseLeave.
+            MyHover = false;
             Invalidate();
             if (ClientRectangle.Contains(e.Location) && HitItem(e.Location)) OnClickItem();
         }
