@@ -152,7 +152,8 @@ namespace TDFileProtected.Tests
                 if (Target == null) return false;
                 if (Before != null) Before(Dialog);
                 Messages.Add(string.Join(" ", All(Dialog).Where(C => C is Label || C is TDLabelControl).Select(C => C.Text)));
-                Press(Target);
+                // Pressed after this tick, so the answer has left the queue when the press opens the next dialog.
+                Dialog.BeginInvoke((Action)(() => Press(Target)));
                 return true;
             });
         }
@@ -169,6 +170,7 @@ namespace TDFileProtected.Tests
         /// </summary>
         private void Timer_Tick(object Sender, EventArgs Args)
         {
+            foreach (Form Hidden in MySeen.Keys.Where(F => !F.Visible).ToList()) MySeen.Remove(Hidden);
             foreach (Form Dialog in Application.OpenForms.Cast<Form>().ToList())
             {
                 if (Dialog == Window.WindowUser || !Dialog.Visible) continue;
