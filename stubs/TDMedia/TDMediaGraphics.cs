@@ -53,6 +53,8 @@ namespace TDMedia
         private int[] MyDelays;
         private TDDrawImage[] MyImages;
         private Image MyGif;
+        /// <summary>libgdiplus files a GIF without a loop extension under Page, not Time.</summary>
+        private FrameDimension MyGifDimension;
         private Rectangle[] MyRects;
         private int[] MyDispose;
         private TDDrawImage MyCanvas;
@@ -270,10 +272,11 @@ namespace TDMedia
         private void OpenGif(byte[] Data)
         {
             MyGif = Image.FromStream(new MemoryStream(Data));
+            MyGifDimension = new FrameDimension(MyGif.FrameDimensionsList[0]);
             int Frames = 1;
             try
             {
-                Frames = MyGif.GetFrameCount(FrameDimension.Time);
+                Frames = MyGif.GetFrameCount(MyGifDimension);
             }
             catch (Exception)
             {
@@ -366,7 +369,7 @@ namespace TDMedia
                     if (MyBackup == null) MyBackup = new TDDrawImage(MyCanvas.Width, MyCanvas.Height);
                     Copy(MyCanvas, MyBackup);
                 }
-                if (Count > 1) MyGif.SelectActiveFrame(FrameDimension.Time, Next);
+                if (Count > 1) MyGif.SelectActiveFrame(MyGifDimension, Next);
                 TDDrawSurface.Draw(MyCanvas.Memory, MyCanvas.Width, MyCanvas.Height, MyRects[Next], null, MyGif, MyRects[Next], true, false);
             }
             return MyCanvas;

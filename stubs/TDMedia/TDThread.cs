@@ -36,13 +36,16 @@ namespace TDMedia
         private volatile TDThreadRun MyCurrent;
         private bool MyClose;
         private readonly Thread MyThread;
-        private readonly SynchronizationContext MyContext;
+        /// <summary>
+        /// A control of the creating thread carries the events there (Mono's
+        /// WindowsFormsSynchronizationContext posts to the first thread that used it).
+        /// </summary>
+        private readonly Control MyOwner = new Control();
         private volatile Control MyMessageControl;
 
         protected TDThread()
         {
-            MyContext = SynchronizationContext.Current as WindowsFormsSynchronizationContext;
-            if (MyContext == null) MyContext = new WindowsFormsSynchronizationContext();
+            IntPtr OwnerHandle = MyOwner.Handle;
             MyThread = new Thread(ThreadLoop);
             MyThread.IsBackground = true;
             MyThread.Start();
@@ -163,12 +166,18 @@ namespace TDMedia
         private void Post(TDThreadRun Run, bool Result, object Object)
         {
             if (Run == null) return;
-            MyContext.Post(delegate
+            try
             {
-                if (!Run.Wanted) return;
-                TDThreadEventHandler Handler = Result ? ResultEvent : UpdateEvent;
-                if (Handler != null) Handler(this, Object);
-            }, null);
+                MyOwner.BeginInvoke(new MethodInvoker(delegate
+                {
+                    if (!Run.Wanted) return;
+                    TDThreadEventHandler Handler = Result ? ResultEvent : UpdateEvent;
+                    if (Handler != null) Handler(this, Object);
+                }));
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private void ThreadLoop()
