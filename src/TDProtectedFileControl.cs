@@ -1407,7 +1407,7 @@ namespace TDFileProtected
                     Name = (string)Value;
                     // An unchanged value is accepted without a duplicate check, so the row does
                     // not clash with itself.
-                    if (FileItem.Name == Name) return;
+                    if (IOFile.GetNameWithoutExtension(FileItem.Name) == Name) return;
                     Name = Name + FileItem.Extension;
                     if (Name.Length > IOFile.MaxFileLength)
                     {
@@ -2269,7 +2269,7 @@ namespace TDFileProtected
                 MyInsertEnabled = true;
             if (MyInsertEnabled == false)
             {
-                if (Clipboard.ContainsData("FileDrop"))
+                if (IOClipboard.GetFileDrop() != null)
                     MyInsertEnabled = true;
             }
             if (MyInsertEnabled == false)
