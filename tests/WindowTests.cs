@@ -155,7 +155,7 @@ namespace TDFileProtected.Tests
         public void CommandLineShowsHelpAndWritesAndReadsTheLanguageTexts()
         {
             string Home = NewFolder();
-            Assert.False(WaitWindow(Start(Home, "Help"), "Command line").Contains("Protected Filesystem"));
+            Assert.DoesNotContain("Protected Filesystem", WaitWindow(Start(Home, "Help"), "Command line"));
             Assert.NotNull(WaitWindow(Start(Home, "MultiLanguage=de"), "Dateisystem"));
             Process Program = Start(Home, "MultiLanguage=Save");
             Assert.True(Program.WaitForExit(60000));

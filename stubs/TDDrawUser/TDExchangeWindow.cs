@@ -71,10 +71,11 @@ namespace TDDrawUser
             MyMessageLabel = AddLabel(80, 48);
             MyPathBox = new TextBox { Bounds = new Rectangle(12, 130, 456, 22) };
             Controls.Add(MyPathBox);
-            MyRetryButton = AddButton(120, "Retry", (Sender, Args) => Retry(false, false));
+            string[] Language = TDDrawControlLanguage.ControlText;
+            MyRetryButton = AddButton(120, Language[TDDrawControlLanguage.ButtonRetry], (Sender, Args) => Retry(false, false));
             MyKindButton = AddButton(218, "", (Sender, Args) => Retry(!MyItem.Cancel, MyItem.Cancel));
-            MySkipButton = AddButton(316, "Skip", (Sender, Args) => Skip());
-            MyCancelButton = AddButton(394, "Cancel", (Sender, Args) => MyCancel = true);
+            MySkipButton = AddButton(316, Language[TDDrawControlLanguage.ButtonSkip], (Sender, Args) => Skip());
+            MyCancelButton = AddButton(394, Language[TDDrawControlLanguage.ButtonCancel], (Sender, Args) => MyCancel = true);
             ShowQuestion(false);
             MyTimer.Interval = 15;
             MyTimer.Tick += (Sender, Args) => Tick();
@@ -230,9 +231,9 @@ namespace TDDrawUser
         {
             switch (Action)
             {
-                case IOSystemAction.Create: return "Create: ";
-                case IOSystemAction.CopyFolder: return "Copy: ";
-                case IOSystemAction.Shredder: return "Shred: ";
+                case IOSystemAction.Create: return TDDrawControlLanguage.ControlText[TDDrawControlLanguage.ActionCreate];
+                case IOSystemAction.CopyFolder: return TDDrawControlLanguage.ControlText[TDDrawControlLanguage.ActionCopy];
+                case IOSystemAction.Shredder: return TDDrawControlLanguage.ControlText[TDDrawControlLanguage.ActionShred];
                 default: return "";
             }
         }
@@ -270,8 +271,8 @@ namespace TDDrawUser
             MyMessageLabel.Text = MyItem.Message + (Final ? Environment.NewLine + ItemPath : "");
             MyPathBox.Text = ItemPath;
             MyPathBox.Visible = MyRetryButton.Visible = MyKindButton.Visible = MyCancelButton.Visible = !Final;
-            MySkipButton.Text = Final ? "OK" : "Skip";
-            MyKindButton.Text = MyItem.Cancel ? "Override" : "Combine";
+            MySkipButton.Text = TDDrawControlLanguage.ControlText[Final ? TDDrawControlLanguage.ButtonOK : TDDrawControlLanguage.ButtonSkip];
+            MyKindButton.Text = TDDrawControlLanguage.ControlText[MyItem.Cancel ? TDDrawControlLanguage.ButtonOverride : TDDrawControlLanguage.ButtonCombine];
             Activate();
         }
 
@@ -291,7 +292,7 @@ namespace TDDrawUser
             {
                 if (!MyItem.Tag.CanChanged(Path))
                 {
-                    MyMessageLabel.Text = MyItem.Message + Environment.NewLine + "This path cannot be used: " + Path;
+                    MyMessageLabel.Text = MyItem.Message + Environment.NewLine + TDDrawControlLanguage.ControlText[TDDrawControlLanguage.PathRefused] + Path;
                     return;
                 }
                 ItemPath = Path;

@@ -183,7 +183,8 @@ namespace TDDrawUser
         internal const int FieldHelp = 0, FieldHelpTip = 1, FieldShred = 2, FieldShredTip = 3, TitleError = 4, TitleInformation = 5,
             TitleQuestion = 6, ButtonOK = 7, ButtonYes = 8, ButtonNo = 9, PasswordLabel = 10, TitleInfo = 11, InfoFileTypes = 12,
             HelpNoFile = 13, HelpTopic = 14, TitleCommandLine = 15, HelpUsage = 16, HelpFile = 17, HelpLanguageSave = 18, HelpLanguage = 19,
-            HelpHelp = 20, SpliterTip = 21;
+            HelpHelp = 20, SpliterTip = 21, ButtonRetry = 22, ButtonOverride = 23, ButtonCombine = 24, ButtonSkip = 25, ButtonCancel = 26,
+            ActionCreate = 27, ActionCopy = 28, ActionShred = 29, PathRefused = 30;
 
         private static readonly string[] MyGerman =
         {
@@ -191,7 +192,9 @@ namespace TDDrawUser
             "Fehler", "Information", "Frage", "OK", "Ja", "Nein", "Kennwort:", "Programminformation", "Dateitypen:",
             "Die Hilfedatei {0} ist nicht vorhanden.", "Thema: {0}", "Befehlszeile", "Aufruf: {0}{1} [MultiLanguage=Save|de|en] [Help]",
             "{0}  öffnet eine Datei mit der Endung {1}", "MultiLanguage=Save  schreibt die Sprachdatei {0}", "MultiLanguage=de  zeigt die Texte auf Deutsch (en: Englisch)",
-            "Help  zeigt dieses Fenster", "Ziehen ändert die Breite, Doppelklick blendet links aus oder ein."
+            "Help  zeigt dieses Fenster", "Ziehen ändert die Breite, Doppelklick blendet links aus oder ein.",
+            "Wiederholen", "Ersetzen", "Zusammenführen", "Überspringen", "Abbrechen", "Erstellen: ", "Kopieren: ", "Zerstören: ",
+            "Dieser Pfad kann nicht verwendet werden: "
         };
 
         private static readonly string[] MyEnglish =
@@ -200,7 +203,8 @@ namespace TDDrawUser
             "Error", "Information", "Question", "OK", "Yes", "No", "Password:", "Program information", "File types:",
             "The help file {0} is not available.", "Topic: {0}", "Command line", "Usage: {0}{1} [MultiLanguage=Save|de|en] [Help]",
             "{0}  opens a file with the extension {1}", "MultiLanguage=Save  writes the language file {0}", "MultiLanguage=de  shows the texts in German (en: English)",
-            "Help  shows this window", "Drag to change the width, double-click to hide or show the left side."
+            "Help  shows this window", "Drag to change the width, double-click to hide or show the left side.",
+            "Retry", "Override", "Combine", "Skip", "Cancel", "Create: ", "Copy: ", "Shred: ", "This path cannot be used: "
         };
 
         private static string MyTwoLetterISOLanguageName = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
