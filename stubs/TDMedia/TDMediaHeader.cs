@@ -437,4 +437,59 @@ namespace TDMedia
             }
         }
     }
+
+    /// <summary>
+    /// The common part of the video stand-ins: the file's own header, read from a path, from
+    /// memory or through a stream (the project's TDProtectedStream).
+    /// </summary>
+    public abstract class TDMediaSource
+    {
+        internal TDMediaHeader MyHeader = new TDMediaHeader();
+        internal bool MyOpen;
+
+        internal TDMediaSource()
+        {
+        }
+
+        public TDFileType FileType { get { return MyHeader.FileType; } }
+        public bool HasVideo { get { return MyHeader.HasVideo; } }
+        public int Width { get { return MyHeader.Width; } }
+        public int Height { get { return MyHeader.Height; } }
+        public long Duration { get { return MyHeader.Duration; } }
+
+        public bool OpenSource(string Path)
+        {
+            return Open(TDMediaHeader.Read(Path, false));
+        }
+
+        public bool OpenSource(IntPtr Memory, long Size)
+        {
+            return Open(TDMediaHeader.Read(Memory, Size, false));
+        }
+
+        /// <summary>Reads the header through the stream, then closes it (the callers never do).</summary>
+        public bool OpenSource(Stream Source)
+        {
+            if (Source == null) return false;
+            using (Source)
+            {
+                return Open(TDMediaHeader.Read(Source, false));
+            }
+        }
+
+        /// <summary>Takes a header that was read; false when it is none of the known kinds.</summary>
+        internal virtual bool Open(TDMediaHeader Header)
+        {
+            Release();
+            if (Header == null || Header.FileType == TDFileType.Unknown) return false;
+            MyHeader = Header;
+            MyOpen = true;
+            return true;
+        }
+
+        public virtual void Release()
+        {
+            MyOpen = false;
+        }
+    }
 }

@@ -6,65 +6,32 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
-using System.IO;
 
 namespace TDMedia
 {
-    public class TDVideoPlayer
+    public class TDVideoPlayer : TDMediaSource
     {
-        private TDMediaHeader MyHeader = new TDMediaHeader();
         private readonly Stopwatch MyClock = new Stopwatch();
         private long MyBase;
         private long MyFrame = -1;
-        private bool MyOpen;
 
         public bool Repeat { get; set; }
         /// <summary>Kept only: no sound is played.</summary>
         public double Volume { get; set; }
         public TDPlayerState State { get; private set; }
-        /// <summary>AVI for video, MPEGAudio for sound only.</summary>
-        public TDFileType FileType { get { return MyHeader.FileType; } }
-        public bool HasVideo { get { return MyHeader.HasVideo; } }
-        public int Width { get { return MyHeader.Width; } }
-        public int Height { get { return MyHeader.Height; } }
         public Size Size { get { return new Size(MyHeader.Width, MyHeader.Height); } }
-        public long Duration { get { return MyHeader.Duration; } }
 
-        public bool OpenSource(string Path)
+        internal override bool Open(TDMediaHeader Header)
         {
-            return Open(TDMediaHeader.Read(Path, false));
-        }
-
-        public bool OpenSource(IntPtr Memory, long Size)
-        {
-            return Open(TDMediaHeader.Read(Memory, Size, false));
-        }
-
-        /// <summary>Reads the header through the stream, then closes it (the callers never do).</summary>
-        public bool OpenSource(Stream Source)
-        {
-            if (Source == null) return false;
-            using (Source)
-            {
-                return Open(TDMediaHeader.Read(Source, false));
-            }
-        }
-
-        private bool Open(TDMediaHeader Header)
-        {
-            Release();
-            if (Header == null || Header.FileType == TDFileType.Unknown) return false;
-            MyHeader = Header;
             MyBase = 0;
             MyFrame = -1;
-            MyOpen = true;
-            return true;
+            return base.Open(Header);
         }
 
         /// <summary>Stops the clock; the header values stay readable.</summary>
-        public void Release()
+        public override void Release()
         {
-            MyOpen = false;
+            base.Release();
             MyClock.Reset();
             State = TDPlayerState.Stop;
         }

@@ -4,60 +4,22 @@
 // sample is a blank (black) frame at the frame time reached; other formats answer "can't open".
 using System;
 using System.Drawing;
-using System.IO;
 
 namespace TDMedia
 {
-    public class TDVideoThumbnail
+    public class TDVideoThumbnail : TDMediaSource
     {
-        private TDMediaHeader MyHeader = new TDMediaHeader();
-        private bool MyOpen;
-
-        public bool HasVideo { get { return MyHeader.HasVideo; } }
         /// <summary>True for sound; an MP3 cover picture is not video.</summary>
         public bool HasAudio { get { return MyHeader.HasAudio; } }
-        public long Duration { get { return MyHeader.Duration; } }
-        public int Width { get { return MyHeader.Width; } }
-        public int Height { get { return MyHeader.Height; } }
-        public TDFileType FileType { get { return MyHeader.FileType; } }
         /// <summary>Kept only: there is no decoder to limit.</summary>
         public int MaxSampleCount { get; set; }
         /// <summary>Time of the last sample (start of its frame).</summary>
         public long Position { get; private set; }
 
-        public bool OpenSource(string Path)
+        internal override bool Open(TDMediaHeader Header)
         {
-            return Open(TDMediaHeader.Read(Path, false));
-        }
-
-        public bool OpenSource(IntPtr Memory, long Size)
-        {
-            return Open(TDMediaHeader.Read(Memory, Size, false));
-        }
-
-        /// <summary>Reads the header through the stream, then closes it (the callers never do).</summary>
-        public bool OpenSource(Stream Source)
-        {
-            if (Source == null) return false;
-            using (Source)
-            {
-                return Open(TDMediaHeader.Read(Source, false));
-            }
-        }
-
-        private bool Open(TDMediaHeader Header)
-        {
-            Release();
-            if (Header == null || Header.FileType == TDFileType.Unknown) return false;
-            MyHeader = Header;
             Position = 0;
-            MyOpen = true;
-            return true;
-        }
-
-        public void Release()
-        {
-            MyOpen = false;
+            return base.Open(Header);
         }
 
         /// <summary>Seeks to the frame at Time (clamped to the last frame).</summary>
