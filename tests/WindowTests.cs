@@ -258,6 +258,27 @@ namespace TDFileProtected.Tests
         }
 
         [Fact]
+        public void EscapeInTheSaveDialogShownAgainWritesNothing()
+        {
+            TestWindow.Run(Test =>
+            {
+                Test.Insert("", Path.GetDirectoryName(Test.MakeFile("Small/a.txt", new byte[] { 1, 2, 3 })));
+                string Archive = Path.Combine(Test.Folder, "Small.pdata");
+                Save(Test, Archive);
+                DateTime Saved = File.GetLastWriteTimeUtc(Archive);
+                TestWindow.Field<Queue<Func<Form, bool>>>(Test, "MyAnswers").Enqueue(Dialog =>
+                {
+                    Dialog.BeginInvoke((Action)(() => TestWindow.CallOn(Dialog, "ProcessDialogKey", Keys.Escape)));
+                    return true;
+                });
+                Click(Test, "MyToolBar", ToolSave);
+                Test.WaitExchange();
+                Assert.Equal(Saved, File.GetLastWriteTimeUtc(Archive));
+                Assert.Single(Directory.GetFiles(Test.Folder, "*.pdata"));
+            });
+        }
+
+        [Fact]
         public void SaveDialogWarnsOfWeakPasswordsAndStaysOpenWhenTheBackupFails()
         {
             TestWindow.Run(Test =>

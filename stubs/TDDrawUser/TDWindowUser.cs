@@ -24,6 +24,9 @@ namespace TDDrawUser
 
         protected override void OnShown(EventArgs e)
         {
+            // Mono keeps the result of the last showing: each showing starts with none, so leaving
+            // a modal window without its OK path (Escape, a close request) answers Cancel.
+            DialogResult = DialogResult.None;
             base.OnShown(e);
             if (Device.MainControl != null) Device.MainControl.OnWindowShown();
         }
