@@ -2168,6 +2168,13 @@ namespace TDFileProtected
                         MyPlayerThread.Send(new TDProtectedPlayerMessage(Volume));
                     }
                     break;
+                case TDImageGroupHoverType.PlayerRepeat: // bool
+                    if (Down)
+                    {
+                        bool Repeat = (bool)Value;
+                        MyPlayerThread.Send(new TDProtectedPlayerMessage(Repeat));
+                    }
+                    break;
             }
         }
 

@@ -124,6 +124,13 @@ namespace TDFileProtected.Tests
                     Test.WaitFor(() => Seen.Add(State()) && Seen.Count % 3 == 0, Name);
                 }
                 Assert.Equal("0/3 10x10 0/3 16x16 1/3 10x10 1/3 32x32 2/3 10x10 2/3 48x48", string.Join(" ", Seen.OrderBy(S => S)).Replace("Playing ", ""));
+                // The repeat button reaches the playing icon: off, it stops at its end; on, it loops again.
+                Player(Test, 7);
+                Test.WaitFor(() => View.PlayerState == TDImageGroupPlayerState.Stopped, "repeat off");
+                Player(Test, 3);
+                Player(Test, 7);
+                Test.Pump(1500);
+                Assert.Equal(TDImageGroupPlayerState.Playing + " " + true, View.PlayerState + " " + View.PlayerRepeat);
                 Assert.True(Play(Test, "h.pdf").PlayerError);
                 Player(Test, 0);
 

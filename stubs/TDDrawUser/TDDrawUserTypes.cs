@@ -53,7 +53,8 @@ namespace TDDrawUser
         PlayerNext,
         PlayerSkipForward,
         PlayerMute,
-        PlayerVolumeValue
+        PlayerVolumeValue,
+        PlayerRepeat
     }
 
     /// <summary>Setup of an in-place text editor.</summary>

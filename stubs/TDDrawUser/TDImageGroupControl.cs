@@ -1455,6 +1455,7 @@ namespace TDDrawUser
                     break;
                 case PlayerButton.Repeat:
                     PlayerRepeat = !PlayerRepeat;
+                    RaiseButton(TDImageGroupHoverType.PlayerRepeat, PlayerRepeat);
                     break;
                 case PlayerButton.Strip:
                     PlayerUseThumbnail = !PlayerUseThumbnail;
