@@ -2272,7 +2272,7 @@ namespace TDFileProtected
             MyInsertEnabled = false;
             // Pasting needs the full set of three protected formats, or a shell file list, or a
             // file descriptor on its own.
-            if (Clipboard.ContainsData("TDProtectHandle") && Clipboard.ContainsData("TDProtectItem") && Clipboard.ContainsData("FileGroupDescriptorW"))
+            if (IOClipboard.ContainsData("TDProtectHandle") && IOClipboard.ContainsData("TDProtectItem") && IOClipboard.ContainsData("FileGroupDescriptorW"))
                 MyInsertEnabled = true;
             if (MyInsertEnabled == false)
             {
@@ -2281,7 +2281,7 @@ namespace TDFileProtected
             }
             if (MyInsertEnabled == false)
             {
-                if (Clipboard.ContainsData("FileGroupDescriptorW"))
+                if (IOClipboard.ContainsData("FileGroupDescriptorW"))
                     MyInsertEnabled = true;
             }
             // The owner is told only while a directory is open; the flag is still refreshed with

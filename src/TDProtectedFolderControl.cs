@@ -503,11 +503,11 @@ namespace TDFileProtected {
         /// </summary>
         protected override void OnClipboardChanged() {
             this.MyInsertEnabled = false;
-            if (Clipboard.ContainsData("TDProtectHandle")) {
+            if (IOClipboard.ContainsData("TDProtectHandle")) {
                 if (base.MyDevice.Handle != IOClipboard.GetHandle("TDProtectHandle")) {
                     IOClipboard.Release();
                 }
-                if (Clipboard.ContainsData("TDProtectItem") && Clipboard.ContainsData("FileGroupDescriptorW")) {
+                if (IOClipboard.ContainsData("TDProtectItem") && IOClipboard.ContainsData("FileGroupDescriptorW")) {
                     this.MyInsertEnabled = true;
                 }
             } else {
@@ -516,7 +516,7 @@ namespace TDFileProtected {
             if (!this.MyInsertEnabled && IOClipboard.GetFileDrop() != null) {
                 this.MyInsertEnabled = true;
             }
-            if (!this.MyInsertEnabled && Clipboard.ContainsData("FileGroupDescriptorW")) {
+            if (!this.MyInsertEnabled && IOClipboard.ContainsData("FileGroupDescriptorW")) {
                 this.MyInsertEnabled = true;
             }
             if (this.f != null) {

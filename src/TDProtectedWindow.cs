@@ -620,12 +620,12 @@ public class TDProtectedWindow : ITDExchange
 		// The clipboard formats are tested in a fixed order. TDProtectHandle marks data copied
 		// from this program, and it takes precedence over the plain FileDrop and
 		// FileGroupDescriptorW formats that the same data object also carries.
-		if (Clipboard.ContainsData("TDProtectHandle"))
+		if (IOClipboard.ContainsData("TDProtectHandle"))
 		{
 			// Internal data is used only when all three of its formats are present. Otherwise
 			// nothing is pasted.
-			if (!Clipboard.ContainsData("TDProtectItem")) return;
-			if (!Clipboard.ContainsData("FileGroupDescriptorW")) return;
+			if (!IOClipboard.ContainsData("TDProtectItem")) return;
+			if (!IOClipboard.ContainsData("FileGroupDescriptorW")) return;
 			ExchangeCopyProtectItem(DirectoryPath, Clipboard.GetDataObject());
 		}
 		else if (IOClipboard.GetFileDrop() != null)
@@ -635,7 +635,7 @@ public class TDProtectedWindow : ITDExchange
 			if (Pathes == null || Pathes.Length == 0) return;
 			ExchangeInsert(DirectoryPath, Pathes);
 		}
-		else if (Clipboard.ContainsData("FileGroupDescriptorW"))
+		else if (IOClipboard.ContainsData("FileGroupDescriptorW"))
 		{
 			ExchangeCopyFileDescriptor(DirectoryPath, Clipboard.GetDataObject());
 		}

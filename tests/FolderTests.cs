@@ -204,6 +204,14 @@ namespace TDFileProtected.Tests
                 Clipboard.SetData(DataFormats.FileDrop, new[] { Test.MakeFile("Disk/d.txt", B(4)) });
                 Test.Call("ToolFolderInsert");
                 Test.WaitExchange();
+                // A program that answers every format (xclip) holds a file list: Mono cannot read
+                // it under this program's formats, so nothing counts as there and the window goes on.
+                System.Diagnostics.Process.Start("xclip", "-selection clipboard -t text/uri-list " + Test.MakeFile("Disk/list", System.Text.Encoding.ASCII.GetBytes("file://" + Test.MakeFile("Disk/e.txt", B(5)) + "\r\n"))).WaitForExit();
+                Test.Pump(1500);
+                Assert.False(Test.FolderControl.InsertEnabled);
+                Test.Call("ToolFolderInsert");
+                Test.WaitExchange();
+                Assert.Null(Test.Item("Target\\e.txt"));
                 Clipboard.Clear();
                 Has(Test, "Target\\Docs\\big.bin", Big);
                 Has(Test, "Target\\Docs\\Sub\\b.txt", 2, 2);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using TDDrawUser;
 
@@ -18,7 +19,29 @@ namespace IOSystem
         public static IntPtr GetHandle(string Format)
         {
             long Value;
-            return long.TryParse(Clipboard.GetData(Format) as string, out Value) ? new IntPtr(Value) : IntPtr.Zero;
+            return long.TryParse(GetData(Format) as string, out Value) ? new IntPtr(Value) : IntPtr.Zero;
+        }
+
+        /// <summary>Whether data under Format can be read: Mono lists every format that an owner answers.</summary>
+        public static bool ContainsData(string Format)
+        {
+            return GetData(Format) != null;
+        }
+
+        /// <summary>
+        /// The data under Format, or null. An owner that answers every format (xclip) gives Mono
+        /// bytes under this program's formats that it cannot deserialize: that content counts as absent.
+        /// </summary>
+        private static object GetData(string Format)
+        {
+            try
+            {
+                return Clipboard.GetData(Format);
+            }
+            catch (SerializationException)
+            {
+                return null;
+            }
         }
 
         public static void SetDataObject(IODragData Data)
@@ -49,7 +72,7 @@ namespace IOSystem
         /// </summary>
         public static string[] GetFileDrop()
         {
-            object Data = Clipboard.GetData(DataFormats.FileDrop);
+            object Data = GetData(DataFormats.FileDrop);
             if (Data is string[]) return (string[])Data;
             StringCollection Collection = Data as StringCollection;
             if (Collection != null)
@@ -58,7 +81,7 @@ namespace IOSystem
                 Collection.CopyTo(Array, 0);
                 return Array;
             }
-            string Text = Clipboard.GetText();
+            string Text = GetData(DataFormats.UnicodeText) as string ?? "";
             List<string> List = new List<string>();
             foreach (string Line in Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
