@@ -266,7 +266,7 @@ namespace TDFileProtected
                     switch (MyWindow.CreateFile(MyOverrideFile, Name, MyItem.Path, MyParentItem.DestPath, MyItem.Size, MyParentItem.Folder))
                     {
                         case TDExchangeSystemResult.ExitsAsFolder: Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileIsReadOnly, IOSystemAction.CopyFolder, Name, MyItem.Path, DestPath), MyLanguage[31], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
-                        case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileIsReadOnly, IOSystemAction.CopyFolder, Name, MyItem.Path, DestPath), MyLanguage[29], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
+                        case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileExists, IOSystemAction.CopyFolder, Name, MyItem.Path, DestPath), MyLanguage[29], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
                     }
                     // The size is added even when the file hit a conflict, so the progress total
                     // stays consistent.
@@ -278,10 +278,13 @@ namespace TDFileProtected
                     switch (MyWindow.CreateFileMemory(MyOverrideFile, Name, MyParentItem.DestPath, MyItem.Size, MyParentItem.Folder, out File))
                     {
                         // Only a newly created row starts streaming. A true return makes the
-                        // following Working calls copy the chunks.
-                        case TDExchangeSystemResult.Nothing:       return SetMemoryStream(File.Memory);
+                        // following Working calls copy the chunks; a stream that cannot be had is
+                        // reported.
+                        case TDExchangeSystemResult.Nothing:
+                            if (SetMemoryStream(File.Memory)) return true;
+                            Message = new TDExchangeUpdateItem(new TDExchangeItem(false, false, false, new IOSystemError(true, IOSystemErrorType.FileNotCreated, IOSystemAction.CopyFolder, Name, SourcePath, DestPath), MyLanguage[35], new TDExchangeSystemError())); break;
                         case TDExchangeSystemResult.ExitsAsFolder: Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileIsReadOnly, IOSystemAction.CopyFolder, Name, SourcePath, DestPath), MyLanguage[31], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
-                        case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileIsReadOnly, IOSystemAction.CopyFolder, Name, SourcePath, DestPath), MyLanguage[29], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
+                        case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileExists, IOSystemAction.CopyFolder, Name, SourcePath, DestPath), MyLanguage[29], new TDExchangeSystemCopyFile(MyCopyItem, MyDataObject, MyFormat, MyWindow))); break;
                     }
                 break;             
               }

@@ -123,7 +123,8 @@ namespace TDFileProtected
                          // through.
                          MySourcePath = Item.Source;
                          MyDestPath   = Item.Destination;
-                         return SetMemoryStream(File.Memory);
+                         if (SetMemoryStream(File.Memory)) return true;
+                         Item.Error = IOSystemErrorType.FileNotCreated; Item.Message = MyLanguage[35]; break;
 
                      case TDExchangeSystemResult.ExitsAsFolder: Item.Error = IOSystemErrorType.FileNotCreated; Item.Message = MyLanguage[31]; break;
                      case TDExchangeSystemResult.ExitsAsFile:   Item.Error = IOSystemErrorType.FileNotCreated; Item.Message = MyLanguage[29]; break;

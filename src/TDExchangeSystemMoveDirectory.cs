@@ -125,7 +125,7 @@ namespace TDFileProtected
                 {
                     // A name conflict is reported with a single-file move handler, so the user can
                     // retry just this file without restarting the folder move.
-                    case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileIsReadOnly, IOSystemAction.CopyFolder, Name, MyItem.SourcePath + IODirectory.DirectorySeparator + Name, MyItem.DestPath + IODirectory.DirectorySeparator + Name), MyLanguage[29], new TDExchangeSystemMoveFile(Row, MyItem.SourcePath, MyItem.OldItem, MyWindow))); return false;
+                    case TDExchangeSystemResult.ExitsAsFile:   Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileExists, IOSystemAction.CopyFolder, Name, MyItem.SourcePath + IODirectory.DirectorySeparator + Name, MyItem.DestPath + IODirectory.DirectorySeparator + Name), MyLanguage[29], new TDExchangeSystemMoveFile(Row, MyItem.SourcePath, MyItem.OldItem, MyWindow))); return false;
                     case TDExchangeSystemResult.ExitsAsFolder: Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, true, new IOSystemError(false, IOSystemErrorType.FileNotCreated, IOSystemAction.CopyFolder, Name, MyItem.SourcePath + IODirectory.DirectorySeparator + Name, MyItem.DestPath + IODirectory.DirectorySeparator + Name), MyLanguage[31], new TDExchangeSystemMoveFile(Row, MyItem.SourcePath, MyItem.OldItem, MyWindow))); return false;
                 }
             }

@@ -64,7 +64,7 @@ namespace TDFileProtected
 
             switch (Result)
             {
-                case TDExchangeSystemResult.ExitsAsFile:   Item.Error = IOSystemErrorType.FolderExists; Item.Message = MyLanguage[29]; return false;
+                case TDExchangeSystemResult.ExitsAsFile:   Item.Error = IOSystemErrorType.FileExists; Item.Message = MyLanguage[29]; return false;
                 case TDExchangeSystemResult.ExitsAsFolder: Item.Error = IOSystemErrorType.FolderExists; Item.Message = MyLanguage[31]; return false;
             }
             return false;

@@ -373,6 +373,8 @@ namespace TDFileProtected {
 				Error=true;
 				Message=MyLanguage[ 9];
 				this.Message=new TDExchangeUpdateItem(new TDExchangeItem(Cancel:true, Pause:false, ConfirmPause:false, Action:IOSystemAction.Create, Error:IOSystemErrorType.Error, Source:MyFileName, Destination:MyFileSource, Origin:MySaveProtected.FileHandle.FilePath, Message:Message, Tag:new TDExchangeSystemError()));
+				MyFileHandle.Close();
+				MyFileHandle=null;
 				return false;
 			}
 			switch (MySaveProtected.SaveMemory(MyMemory.Memory, Length)) {
@@ -449,6 +451,7 @@ namespace TDFileProtected {
 			else {
 				this.Error=true;
 				this.Message=new TDExchangeUpdateItem(new TDExchangeItem(Cancel:true, Pause:false, ConfirmPause:false, Action:IOSystemAction.Create, Error:IOSystemErrorType.Error, Source:MyFileName, Destination:MyLoadProtected.FileHandle.FilePath, Origin:MySaveProtected.FileHandle.FilePath, Message:MyLanguage[ 9], Tag:new TDExchangeSystemError()));
+				MyFileProtected=null;
 				return false;
 			}
 			switch (MySaveProtected.SaveMemory(MyMemory.Memory, Length)) {
@@ -472,7 +475,7 @@ namespace TDFileProtected {
 			}
 			this.Error=true;
 			this.Message=new TDExchangeUpdateItem(new TDExchangeItem(Cancel:true, Pause:false, ConfirmPause:false, Action:IOSystemAction.Create, Error:IOSystemErrorType.Error, Source:MyFileName, Destination:MyFileSource, Origin:MySaveProtected.FileHandle.FilePath, Message:Message, Tag:new TDExchangeSystemError()));
-			MyFileMemory=null;
+			MyFileProtected=null;
 			return false;
 		}
 		/// <summary>

@@ -162,6 +162,8 @@ namespace TDFileProtected {
 				MySystem.Error = true;
 				errorText = MyLanguage[9];
 				Message = new TDExchangeUpdateItem(new TDExchangeItem(true, false, false, IOSystemAction.Create, IOSystemErrorType.Error, IOFile.GetFileName(MyFileItem.Path), MyFileItem.Path, MyProtected.FileHandle.FilePath, errorText, new TDExchangeSystemError()));
+				MyHandle.Close();
+				MyHandle = null;
 				return false;
 			}
 

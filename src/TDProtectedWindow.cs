@@ -1146,14 +1146,12 @@ public class TDProtectedWindow : ITDExchange
 			return false;
 		}
 		Handle.Position = 0;
-		if (Memory.ULargeSize <= 0xFFFFFFFF)
+		// A buffer too large for one write is refused, not left unwritten.
+		if (Memory.ULargeSize > 0xFFFFFFFF || !Handle.Write(Memory.Memory, Memory.USize))
 		{
-			if (!Handle.Write(Memory.Memory, Memory.USize))
-			{
-				Handle.Close();
-				if (FileItem.Memory == null) Memory.Release();
-				return false;
-			}
+			Handle.Close();
+			if (FileItem.Memory == null) Memory.Release();
+			return false;
 		}
 		Handle.Close();
 		if (FileItem.Memory == null) Memory.Release();
@@ -2073,7 +2071,8 @@ public class TDProtectedWindow : ITDExchange
 			case TDExchangeSystemAction.Move:
 				if (MyMoveFolder)
 				{
-					MyFolder.RemoveSelectedDirectories();
+					// A cancelled move keeps its source folders, as the copy may be incomplete.
+					if (!Cancel) MyFolder.RemoveSelectedDirectories();
 					MyMoveFolder = false;
 				}
 				MyFolder.Exchange(false);

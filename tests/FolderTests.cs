@@ -198,6 +198,13 @@ namespace TDFileProtected.Tests
                 Select(Test, "Docs\\Sub");
                 Test.Call("ToolFileSelect");
                 Test.Call("ToolFileCopy");
+                // Copied data whose file contents cannot be had gives an error, not an empty file.
+                DataObject Partial = new DataObject();
+                foreach (string Format in new[] { "TDProtectHandle", "TDProtectItem", "FileGroupDescriptorW" }) Partial.SetData(Format, Clipboard.GetDataObject().GetData(Format));
+                Test.Answer("Skip");
+                Test.Call("ExchangeCopyProtectItem", "Docs\\", Partial);
+                Test.WaitExchange();
+                Assert.Contains(TDProtectedLanguage.ExchangeWindowText[35], Test.Messages.Last());
                 Select(Test, "Target");
                 Test.Call("ToolFileInsert");
                 Test.WaitExchange();
@@ -257,6 +264,16 @@ namespace TDFileProtected.Tests
                 Assert.Equal(Copy, Drop(Test, "Docs", Loose));
                 Has(Test, "Extra\\e.txt", 5);
                 Has(Test, "Docs\\x.bin", 6);
+                // A move cancelled at a clash keeps its source folder, an empty one too.
+                string Empty = Directory.CreateDirectory(Path.Combine(Test.Folder, "Empty")).FullName;
+                Test.Insert("", Empty);
+                Test.Insert("Docs", Empty);
+                Select(Test, "Empty");
+                SetField(Test.FolderControl, "MyUseDragDrop", true);
+                Test.Answer("Cancel");
+                Assert.Equal(Move, Drop(Test, "Docs"));
+                SetField(Test.FolderControl, "MyUseDragDrop", false);
+                Assert.NotNull(Test.Item("Empty"));
             });
         }
 
