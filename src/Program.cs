@@ -932,7 +932,7 @@ namespace TDFileProtected
             Sender.AddSelectableBorderLeftRowIndexButtonImageIndex(Symbol_Folder, MyDataButtonWidth);
             Sender.AddSelectableBorderRightRowIndexButtonText(Name, (byte)(IsNew ? 1 : 0));
             Sender.AddBorderNoLeftRowIndexButtonImageHoverIndex(Symbol_TextEdit, MyDataDropdownWidth, MyDataTipName);
-            Sender.AddEmpty(5);
+            Sender.AddEmpty(MyDataEmptyWidth);
             return Sender;
         }
     }

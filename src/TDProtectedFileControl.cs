@@ -182,15 +182,6 @@ namespace TDFileProtected
             if (ThreadCount < 1) ThreadCount = 1;
             MyThumbnailThreadArray = new TDProtectedThumbnailThread[ThreadCount];
   
-            // The icon size class follows the zoomed icon size. Width 48 or more is big, height 32
-            // or more is medium, everything else is small. At zoom 1 the 20x20 size gives small.
-            if (MyFileIconSize.Width >= 48)
-                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Big, MyFileIconSize);
-            else if (MyFileIconSize.Height >= 32)
-                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Medium, MyFileIconSize);
-            else
-                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Small, MyFileIconSize);
-
             MyThumbnailList = new List<TDProtectedFileRow>();
 
             // InstallGroup must run before the column and slider sizes below, since they read the
@@ -298,8 +289,6 @@ namespace TDFileProtected
         // Install Group Array
         private void InstallGroupArray()
         {
-            // Slot 5 is created with ID 0 even though it sits at index 5; the settings and group
-            // ID table treat index 5 as the document group.
             MyImageGroupArray = new TDProtectedFileGroup[9];
             // Group 8 takes files of unknown type and shows only columns, with no image tools. Its
             // rows are moved to their real group once a thumbnail thread reports the type.
@@ -313,7 +302,7 @@ namespace TDFileProtected
             MyImageGroupArray[2] = MakeImageGroup(false, true, false, true, true, true, true, TDImageGroupType.Thumbnail, MyLanguage[16], 2, 1, 3, 3);
             MyImageGroupArray[3] = MakeImageGroup(false, true, false, false, true, true, true, TDImageGroupType.Thumbnail, MyLanguage[17], 3, 1, 3, 5);
             MyImageGroupArray[4] = MakeImageGroup(true, true, false, true, true, true, true, TDImageGroupType.Thumbnail, MyLanguage[18], 4, 1, 3, 3);
-            MyImageGroupArray[5] = MakeImageGroup(false, true, true, false, true, true, true, TDImageGroupType.Thumbnail, MyLanguage[22], 0, 1, 3, 2);
+            MyImageGroupArray[5] = MakeImageGroup(false, true, true, false, true, true, true, TDImageGroupType.Thumbnail, MyLanguage[22], 5, 1, 3, 2);
         }
 
         // Install Group ID Array
@@ -867,7 +856,7 @@ namespace TDFileProtected
         private void MakePreviewDokument(TDProtectedFileRow FileRow, Size Size)
         {
             TDDocumentThumbnail Document = new TDDocumentThumbnail();
-            IOFileMemory FileMemory;
+            IOFileMemory FileMemory = null;
 
             if (FileRow.Path == null)
             {
@@ -883,6 +872,8 @@ namespace TDFileProtected
                 if (Document.OpenSource(FileMemory.Memory, FileMemory.SLargeSize) == false)
                 {
                     Document.Release();
+                    // A buffer read from the container here is released with the document.
+                    if (FileRow.Memory == null) FileMemory.Release();
                     PlayerThread_ResultEvent(null, null);
                     return;
                 }
@@ -896,6 +887,7 @@ namespace TDFileProtected
             if (Document.HasImage == false)
             {
                 Document.Release();
+                if (FileRow.Path == null && FileRow.Memory == null) FileMemory.Release();
                 PlayerThread_ResultEvent(null, null);
                 return;
             }
@@ -921,6 +913,7 @@ namespace TDFileProtected
             MyImageGroup.PlayerImagePosition = DrawArea.Location;
             MyImageGroup.PlayerOrginalSize = false;
             Document.Release();
+            if (FileRow.Path == null && FileRow.Memory == null) FileMemory.Release();
             MyImageGroup.DrawControl();
         }
 
@@ -2366,6 +2359,16 @@ namespace TDFileProtected
         // Install FileControl
         public void Install()
         {
+            // The icon size class follows the zoomed icon size. Width 48 or more is big, height 32
+            // or more is medium, everything else is small. At zoom 1 the 20x20 size gives small.
+            // It is made here, so an Install after Release has it again.
+            if (MyFileIconSize.Width >= 48)
+                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Big, MyFileIconSize);
+            else if (MyFileIconSize.Height >= 32)
+                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Medium, MyFileIconSize);
+            else
+                MyIconDictionary = new TDDrawIconDictionary(TDDrawIconSize.Small, MyFileIconSize);
+
             // Thread create, Thread Seeting
             for (int i = 0; i < MyThumbnailThreadArray.Length; i++)
             {

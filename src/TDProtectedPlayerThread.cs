@@ -2893,8 +2893,7 @@ namespace TDFileProtected
                     break;
                 case TDHeaderType.Icon:
 
-                    // Icon headers are reported as handled without playing anything.
-                    Result = true;
+                    Result = PlaySymbol(Start);
                     break;
                 case TDHeaderType.Document:
 
@@ -2944,7 +2943,11 @@ namespace TDFileProtected
             else if (!MyDocumentMaker.OpenSource(Start.FilePath)) return false;
 
             // A document without a preview image fails, so OnThreadWork can try the next handler.
-            if (!MyDocumentMaker.HasImage) return false;
+            if (!MyDocumentMaker.HasImage)
+            {
+                MyDocumentMaker.Release();
+                return false;
+            }
             if (!this.StateRun)
             {
                 MyDocumentMaker.Release();

@@ -223,11 +223,10 @@ namespace TDFileProtected
 			if (RowItem.Path == null)
 			{
 				// A stream is used only when no copy of the bytes is in memory yet. This lets a
-				// large protected file be decoded without loading all of it. The size is cut to 32
-				// bits before widening.
+				// large protected file be decoded without loading all of it.
 				if ((MyProtected != null) && (MyMemory == null) && (RowItem.Memory == null))
 				{
-					TDProtectedStream MyProtectedStream = TDProtectedStream.Install(MyProtected.FilePath, MyProtected.FileMaxSize, MyProtected.ValueMemory, MyProtected.ValueMemorySize, MyProtected.ValuePageMemory, RowItem.MemoryOffset, (ulong)(uint)RowItem.Size);
+					TDProtectedStream MyProtectedStream = TDProtectedStream.Install(MyProtected.FilePath, MyProtected.FileMaxSize, MyProtected.ValueMemory, MyProtected.ValueMemorySize, MyProtected.ValuePageMemory, RowItem.MemoryOffset, (ulong)RowItem.Size);
 					if (MyVideoThumb.OpenSource(MyProtectedStream) == false) return false;
 				}
 				else
@@ -301,7 +300,7 @@ namespace TDFileProtected
 					{
 						if ((MyProtected != null) && (MyMemory == null) && (RowItem.Memory == null))
 						{
-							TDProtectedStream MyProtectedStream = TDProtectedStream.Install(MyProtected.FilePath, MyProtected.FileMaxSize, MyProtected.ValueMemory, MyProtected.ValueMemorySize, MyProtected.ValuePageMemory, RowItem.MemoryOffset, (ulong)(uint)RowItem.Size);
+							TDProtectedStream MyProtectedStream = TDProtectedStream.Install(MyProtected.FilePath, MyProtected.FileMaxSize, MyProtected.ValueMemory, MyProtected.ValueMemorySize, MyProtected.ValuePageMemory, RowItem.MemoryOffset, (ulong)RowItem.Size);
 							if (MyVideoThumb.OpenSource(MyProtectedStream) == false) return false;
 						}
 						else
@@ -388,7 +387,11 @@ namespace TDFileProtected
 				if (MyAudioThumb.OpenSource(RowItem.Path) == false) return MakeAudioDefault(Duration);
 			}
 			//
-			if (StateRun == false) return true;
+			if (StateRun == false)
+			{
+				MyAudioThumb.Release();
+				return true;
+			}
 			//
 			MyResult.FileType = (Duration == 0) ? TDFileType.File : TDFileType.Audio;
 			if (MyAudioThumb.Image != null)
@@ -432,6 +435,7 @@ namespace TDFileProtected
 				MyCount++;
 			}
 			MyResult.TextItemArray = MyTextItemArray;
+			MyAudioThumb.Release();
 			//
 			return true;
 		}
@@ -697,7 +701,7 @@ namespace TDFileProtected
 			switch (MySymbolThumb.FileType)
 			{
 				case TDFileType.Icon:
-					MyTextItemArray[0] = new TDImageGroupTextItem(false, "x" + MySymbolThumb.Count);
+					MyTextItemArray[0] = new TDImageGroupTextItem(false, "x" + (MySymbolThumb.Count - 1));
 					if (ImageCount == 1)
 					{
 						Size IconSize = MySymbolThumb.GetFrameSize(Step);
@@ -705,7 +709,7 @@ namespace TDFileProtected
 					}
 					break;
 				case TDFileType.Cursor:
-					MyTextItemArray[0] = new TDImageGroupTextItem(false, "x" + MySymbolThumb.Count);
+					MyTextItemArray[0] = new TDImageGroupTextItem(false, "x" + (MySymbolThumb.Count - 1));
 					if (ImageCount == 1)
 					{
 						Size CursorSize = MySymbolThumb.GetFrameSize(Step);
@@ -892,7 +896,11 @@ namespace TDFileProtected
 			}
 			//
 			MyResult.FileType = TDFileType.Document;
-			if (MyDocumentThumb.HasImage == false) return true;
+			if (MyDocumentThumb.HasImage == false)
+			{
+				MyDocumentThumb.Release();
+				return true;
+			}
 			//
 			Rectangle ImageRect = GetImageRect(MyDocumentThumb.Width, MyDocumentThumb.Height, ImageWidth, ImageHeight);
 			TDDrawImage MyImage = (MyDocumentThumb.HasAlpha) ? new TDDrawImage(ImageRect.Width, ImageRect.Height, true) : new TDDrawImage(ImageRect.Width, ImageRect.Height, BackColor);

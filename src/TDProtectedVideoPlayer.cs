@@ -117,7 +117,7 @@ namespace TDFileProtected
         public Size ImageSize { get; set; }
 
         public IOFileMemory Memory { get; set; }
-        public UInt32 MemorySize { get; set; }
+        public UInt64 MemorySize { get; set; }
         public UInt64 MemoryOffset { get; set; }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace TDFileProtected
             this.Play = Play;
             Memory = RowItem.Memory;
             MemoryOffset = RowItem.MemoryOffset;
-            MemorySize = (UInt32)RowItem.Size;
+            MemorySize = (UInt64)RowItem.Size;
 
             FileType = RowItem.Type;
             FilePath = RowItem.Path;

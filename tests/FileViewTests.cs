@@ -81,6 +81,12 @@ namespace TDFileProtected.Tests
                 Click(Test, "Tool", 3);
                 Wait(Test);
                 Assert.Equal(50, Row(Test, "c(10).bmp").ImageArray[1].Image.Width);
+                // A refresh of the Documents group keeps a picture row that waits for its thumbnail.
+                Row(Test, "d.bmp").ImageArray[1] = null;
+                TestWindow.Field<List<TDProtectedFileRow>>(Test.FileControl, "MyThumbnailList").Add(Row(Test, "d.bmp"));
+                TestWindow.CallOn(Test.FileControl, "UpdateGroupImages", Groups(Test)[5]);
+                Wait(Test);
+                Assert.NotNull(Row(Test, "d.bmp").ImageArray[1]);
 
                 if (View(Test).Panel == null) Test.Call("ToolFilePanel", true);
                 Func<string, string> Label = Name => TestWindow.Field<TDLabelControl>(Test.FileControl, "MyLabel" + Name).Text;
@@ -131,6 +137,10 @@ namespace TDFileProtected.Tests
                 Player(Test, 7);
                 Test.Pump(1500);
                 Assert.Equal(TDImageGroupPlayerState.Playing + " " + true, View.PlayerState + " " + View.PlayerRepeat);
+                // An icon whose type is not known yet is told by its header.
+                Row(Test, "d.ico").Type = TDFileType.None;
+                Play(Test, "d.ico");
+                Test.WaitFor(() => View.PlayerDuration == 3, "icon told by its header");
                 Assert.True(Play(Test, "h.pdf").PlayerError);
                 Player(Test, 0);
 
